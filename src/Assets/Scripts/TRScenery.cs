@@ -1,0 +1,35 @@
+using System;
+using UnityEngine;
+
+// Represents a Scenery entry from the sceneries table
+public class TRScenery
+{
+    public int sceneryID;
+    public float bgScroll; // Scroll speed for the sky
+    public float midgroundScroll; // Scroll speed for the middleground
+    public float flybyScroll; // Scroll speed for the sky flybys
+    public int flybyCount; // Number of flybys on the screen at a time
+    public float flybyFreq; // frequency of flybys
+
+
+
+    public TRScenery(string sceneryString)
+    {
+        string[] items = sceneryString.Split(new char[]{','});
+        this.sceneryID = Int32.Parse(items[0]);
+        this.bgScroll = float.Parse(items[1]);
+        this.midgroundScroll = float.Parse(items[2]);
+        this.flybyScroll = float.Parse(items[3]);
+        this.flybyCount = Int32.Parse(items[4]);
+        this.flybyFreq = float.Parse(items[5]);
+    }
+
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+
+}
