@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+public class TRDailyStat
+{
+    public DateTime day;
+    public float revenue;
+    public float miles;
+    public float cars;
+}
+
+// Lifetime counters and the last 30 days, today first.
+public class TRStats
+{
+    public static int events;
+    public static int miles;
+    public static int cars;
+    public static int crates;
+    public static int bux;
+    public static List<TRDailyStat> daily = new List<TRDailyStat>();
+
+    public static void AddToday(float revenue, float miles, float cars)
+    {
+        if (daily.Count == 0 || daily[0].day != DateTime.Today)
+        {
+            TRDailyStat today = new TRDailyStat();
+            today.day = DateTime.Today;
+            daily.Insert(0, today);
+            if (daily.Count > 30) daily.RemoveAt(30);
+        }
+        daily[0].revenue += revenue;
+        daily[0].miles += miles;
+        daily[0].cars += cars;
+    }
+
+    public static void FromBlock(string block)
+    {
+        events = int.Parse(block.GetBlock("ev"));
+        miles = int.Parse(block.GetBlock("mi"));
+        cars = int.Parse(block.GetBlock("ca"));
+        crates = int.Parse(block.GetBlock("cr"));
+        bux = int.Parse(block.GetBlock("bx"));
+        daily.Clear();
+        int count = int.Parse(block.GetBlock("dcount"));
+        for (int i = 0; i < count; i++)
+        {
+            string[] d = block.GetBlock("d" + i).Split(';');
+            TRDailyStat stat = new TRDailyStat();
+            stat.day = DateTime.ParseExact(d[0], "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            stat.revenue = float.Parse(d[1], CultureInfo.InvariantCulture);
+            stat.miles = float.Parse(d[2], CultureInfo.InvariantCulture);
+            stat.cars = float.Parse(d[3], CultureInfo.InvariantCulture);
+            daily.Add(stat);
+        }
+    }
+
+    public static string ToBlock()
+    {
+        string s = "ev".blockStr(events) + "mi".blockStr(miles) + "ca".blockStr(cars) + "cr".blockStr(crates) + "bx".blockStr(bux) + "dcount".blockStr(daily.Count);
+        for (int i = 0; i < daily.Count; i++)
+        {
+            s += ("d" + i).blockStr(string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd};{1};{2};{3}", daily[i].day, daily[i].revenue, daily[i].miles, daily[i].cars));
+        }
+        return s;
+    }
+}
