@@ -652,7 +652,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 							newTrip.complete = true;
 							newTrip.offloadComplete = true;
 							newTrip.trainID = _placeTrain.trainID;
-							TRYard.addItem(_placeTrain.engineInfo.engineID,TRYardType.engine);
+							TRYard.addItem(_placeTrain.engineInfo.engineID,TRYardType.engine,-1);
 							TRPlayer.trains.Add(_placeTrain);
 							TRGame.viewTrain(_placeTrain.trainID);
 							TRGame.instance.gameHud.hideClose();
@@ -660,7 +660,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 							TRDialog nDlg = new TRDialog("Congratulations on starting a new Railroad!\n\nYou can re-name your new railroad on the train info screen.","continue",false,TRDlgEffect.Confetti);
 
 							if(!TRTutorial.ItemComplete(TRTutorialStep.Step37)){
-								TRTutorial.Complete(TRTutorialStep.Step37);
+								TRTutorial.Complete(TRTutorialStep.Step36);
 
 								TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step37,FSpriteExtension.GlobalRect(nDlg.ButtonWithIndex(0).sprite)));
 

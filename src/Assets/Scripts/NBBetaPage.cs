@@ -1,0 +1,7 @@
+// The beta-test gate page; nothing starts it now.
+public class NBBetaPage
+{
+    public void Update()
+    {
+    }
+}
