@@ -103,7 +103,7 @@ public static class Game
     public static void Tap(string name)
     {
         Vector2 p;
-        Assert.True(FScreenDump.Find(name, out p), "nothing named " + name + " on screen");
+        Assert.True(FScreenDump.Find(name, out p), "nothing named " + name + " on screen:\n" + string.Join("\n", Screen()));
         Tap(p.x, p.y);
     }
 
