@@ -175,6 +175,7 @@ public static class Game
     public static void Answer(string button)
     {
         Assert.NotNull(TRDialogQueue.currentDialog());
+        Settle();
         Tap(button);
     }
 
