@@ -184,6 +184,19 @@ public static class Game
         return TRPlayer.trains[i];
     }
 
+    // sends the train from the city it is in through the cities given, leaving now
+    public static TRTrip Send(TRTrainInfo t, params int[] cities)
+    {
+        TRTrip trip = new TRTrip();
+        trip.trainID = t.trainID;
+        trip.startCityID = trip.endCityID = t.trip.endCityID;
+        foreach (int c in cities) Assert.True(trip.addLeg(c));
+        trip.startTime = DateTime.Now;
+        trip.updateEndTime();
+        t.trip = trip;
+        return trip;
+    }
+
     // the trip ends now (or seconds from now)
     public static void EndTrip(TRTrainInfo t, double secondsFromNow = -1)
     {

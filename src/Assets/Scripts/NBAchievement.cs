@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 // Awards the player has completed; each completion is reported to Google Play.
@@ -22,20 +21,11 @@ public class NBAchievement
 
     public static void FromBlock(string block)
     {
-        _complete.Clear();
-        foreach (string s in block.Split(',', StringSplitOptions.RemoveEmptyEntries))
-        {
-            _complete.Add((TRAchievementType)int.Parse(s));
-        }
+        _complete = new HashSet<TRAchievementType>(NBUtils.enumsFromStr<TRAchievementType>(block));
     }
 
     public static string ToBlock()
     {
-        List<string> list = new List<string>();
-        foreach (TRAchievementType t in _complete)
-        {
-            list.Add(((int)t).ToString());
-        }
-        return string.Join(",", list);
+        return NBUtils.enumsStr(_complete);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
@@ -43,6 +44,17 @@ public static class NBUtils
     public static bool HasBlock(this string block, string key)
     {
         return GetBlock(block, key) != null;
+    }
+
+    // enum values as a comma list of their numbers
+    public static string enumsStr<T>(IEnumerable<T> values) where T : Enum
+    {
+        return string.Join(",", values.Select(v => Convert.ToInt32(v)));
+    }
+
+    public static List<T> enumsFromStr<T>(string s) where T : Enum
+    {
+        return s.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(v => (T)Enum.ToObject(typeof(T), int.Parse(v))).ToList();
     }
 
     public static string secondsToString(int s)

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 // Tips shown once each, as a dialog.
@@ -26,20 +25,11 @@ public class TRTips
 
     public static void FromBlock(string block)
     {
-        _shown.Clear();
-        foreach (string s in block.Split(',', StringSplitOptions.RemoveEmptyEntries))
-        {
-            _shown.Add((TRTip)int.Parse(s));
-        }
+        _shown = new HashSet<TRTip>(NBUtils.enumsFromStr<TRTip>(block));
     }
 
     public static string ToBlock()
     {
-        List<string> list = new List<string>();
-        foreach (TRTip t in _shown)
-        {
-            list.Add(((int)t).ToString());
-        }
-        return string.Join(",", list);
+        return NBUtils.enumsStr(_shown);
     }
 }

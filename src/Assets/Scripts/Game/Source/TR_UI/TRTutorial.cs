@@ -169,20 +169,20 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
     // completed steps are kept with the game; a loaded game never takes progress back
     public static void FromBlock(string block)
     {
-        foreach (string s in block.Split(',', StringSplitOptions.RemoveEmptyEntries))
+        foreach (TRTutorialStep s in NBUtils.enumsFromStr<TRTutorialStep>(block))
         {
-            _complete[int.Parse(s)] = true;
+            _complete[(int)s] = true;
         }
     }
 
     public static string ToBlock()
     {
-        List<string> list = new List<string>();
+        List<TRTutorialStep> done = new List<TRTutorialStep>();
         for (int i = 1; i < _complete.Length; i++)
         {
-            if (_complete[i]) list.Add(i.ToString());
+            if (_complete[i]) done.Add((TRTutorialStep)i);
         }
-        return string.Join(",", list);
+        return NBUtils.enumsStr(done);
     }
 
     static bool HasRect(TRTutorialItem item)
