@@ -88,7 +88,9 @@ static class Program
                 return true;
             case "key":
                 bool shift = rest.StartsWith("Shift+");
-                UnityPlayer.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), shift ? rest.Substring(6) : rest), shift);
+                KeyCode key;
+                if (Enum.TryParse(shift ? rest.Substring(6) : rest, out key)) UnityPlayer.KeyDown(key, shift);
+                else Console.WriteLine("unknown key: " + rest);
                 return true;
             case "type":
                 UnityPlayer.Type(rest.Replace("\\n", "\n").Replace("\\b", "\b"));
