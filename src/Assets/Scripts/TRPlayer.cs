@@ -105,6 +105,7 @@ public class TRPlayer
         NBAchievement.FromBlock(string.Empty);
         TRTips.FromBlock(string.Empty);
         TRTutorial.Reset();
+        TREvents.FromBlock(string.Empty);
         TREvents.CurrentEvent();
         // the train listed first in the trains list (higher id) waits at 54
         _trains.Add(startTrain(2, 54, 52));

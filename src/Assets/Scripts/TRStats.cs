@@ -18,20 +18,23 @@ public class TRStats
     public static int cars;
     public static int crates;
     public static int bux;
-    public static List<TRDailyStat> daily = new List<TRDailyStat>();
+    static List<TRDailyStat> _daily = new List<TRDailyStat>();
+
+    // a copy: the stats graph takes today off the list it is given
+    public static List<TRDailyStat> daily { get { return new List<TRDailyStat>(_daily); } }
 
     public static void AddToday(float revenue, float miles, float cars)
     {
-        if (daily.Count == 0 || daily[0].day != DateTime.Today)
+        if (_daily.Count == 0 || _daily[0].day != DateTime.Today)
         {
             TRDailyStat today = new TRDailyStat();
             today.day = DateTime.Today;
-            daily.Insert(0, today);
-            if (daily.Count > 30) daily.RemoveAt(30);
+            _daily.Insert(0, today);
+            if (_daily.Count > 30) _daily.RemoveAt(30);
         }
-        daily[0].revenue += revenue;
-        daily[0].miles += miles;
-        daily[0].cars += cars;
+        _daily[0].revenue += revenue;
+        _daily[0].miles += miles;
+        _daily[0].cars += cars;
     }
 
     public static void FromBlock(string block)
@@ -41,7 +44,7 @@ public class TRStats
         cars = int.Parse(block.GetBlock("ca"));
         crates = int.Parse(block.GetBlock("cr"));
         bux = int.Parse(block.GetBlock("bx"));
-        daily.Clear();
+        _daily.Clear();
         int count = int.Parse(block.GetBlock("dcount"));
         for (int i = 0; i < count; i++)
         {
@@ -51,16 +54,16 @@ public class TRStats
             stat.revenue = float.Parse(d[1], CultureInfo.InvariantCulture);
             stat.miles = float.Parse(d[2], CultureInfo.InvariantCulture);
             stat.cars = float.Parse(d[3], CultureInfo.InvariantCulture);
-            daily.Add(stat);
+            _daily.Add(stat);
         }
     }
 
     public static string ToBlock()
     {
-        string s = "ev".blockStr(events) + "mi".blockStr(miles) + "ca".blockStr(cars) + "cr".blockStr(crates) + "bx".blockStr(bux) + "dcount".blockStr(daily.Count);
-        for (int i = 0; i < daily.Count; i++)
+        string s = "ev".blockStr(events) + "mi".blockStr(miles) + "ca".blockStr(cars) + "cr".blockStr(crates) + "bx".blockStr(bux) + "dcount".blockStr(_daily.Count);
+        for (int i = 0; i < _daily.Count; i++)
         {
-            s += ("d" + i).blockStr(string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd};{1};{2};{3}", daily[i].day, daily[i].revenue, daily[i].miles, daily[i].cars));
+            s += ("d" + i).blockStr(string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd};{1};{2};{3}", _daily[i].day, _daily[i].revenue, _daily[i].miles, _daily[i].cars));
         }
         return s;
     }

@@ -27,7 +27,8 @@ public class TRAchievementsList : TRMenu
             list.addItem(item);
         }
         TRBankMenu.AddBackground(this, "awards: " + done + " of " + list.itemCount());
-        AddChild(list);
+        // under the title bar, over the black page
+        AddChildAtIndex(list, 1);
         list.marginTop = 14;
         list.marginBottom = TRGame.instance.gameHud.bottomHeight;
     }
