@@ -67,9 +67,9 @@ public static class Game
     }
 
     // A player past the tutorial, back at the first train.
-    public static void BootPastTutorial()
+    public static void BootPastTutorial(string dir = null)
     {
-        Boot();
+        Boot(dir);
         TRTutorial.CompleteAll();
         TRGame.viewTrain(TRPlayer.trains[0]);
         Frames(2);
