@@ -19,7 +19,8 @@ public class RuleTests
     }
 
     // Steps only go forward: a Show or Complete out of order is ignored; a page may complete the
-    // step after the one showing; a step with no rect is a message; the overlay lets through only taps on its rect.
+    // step after the one showing; a step with no rect is a message; the overlay lets through only taps on its rect;
+    // with nothing showing a page may take the tutorial up further on.
     [Fact]
     public void TutorialStepsGoForwardOnly()
     {
@@ -50,5 +51,10 @@ public class RuleTests
         Game.Answer("continue");
         Assert.True(TRTutorial.ItemComplete(TRTutorialStep.Step4));
         Assert.Null(TRDialogQueue.currentDialog());
+
+        // with no step showing, as in a saved game, a page may pick the tutorial up further on
+        TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step8, new Rect(0, 0, 10, 10)));
+        Assert.Equal(TRTutorialStep.Step8, TRTutorial.CurrentStep());
+        Assert.True(TRTutorial.ItemComplete(TRTutorialStep.Step7));
     }
 }

@@ -32,7 +32,7 @@ public class StartTests
     public void PlayAndQuit(string dir)
     {
         Game.Boot(dir);
-        TRTutorial.Complete(TRTutorialStep.Step1);
+        for (TRTutorialStep s = TRTutorialStep.Step1; s <= TRTutorialStep.Step6; s++) TRTutorial.Complete(s);
         TRPlayer.coins = 12345;
         TRPlayer.bux = 67;
         TRPlayer.xp = 4321;
@@ -65,7 +65,9 @@ public class StartTests
         Assert.Equal(2, TRPlayer.trains[0].trip.legs.Count);
         Assert.True(Game.Shows("\"12,345\""));
         Assert.True(Game.Shows("\"Regina\""));
-        Assert.True(TRTutorial.ItemComplete(TRTutorialStep.Step1) && !TRTutorial.ItemComplete(TRTutorialStep.Step2));
+        // the tutorial picks up where the train page is: switch trains
+        Assert.Equal(TRTutorialStep.Step7, TRTutorial.CurrentStep());
+        Assert.NotNull(Game.TutorialText());
     }
 
     // Job 3: trains that arrived while the player was away are paid on return, and a welcome says what they earned.

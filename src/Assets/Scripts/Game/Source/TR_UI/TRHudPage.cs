@@ -98,6 +98,18 @@ public class TRHudPage : FContainer
         }
     }
 
+    // A saved game stopped before the menu steps takes them up again at the menu button.
+    void HandleUpdate()
+    {
+        refresh();
+        if (TRTutorial._currentTutorial != null || TRDialogQueue.currentDialog() != null || _closeButton.isVisible) return;
+        if ((TRTutorial.ItemComplete(TRTutorialStep.Step19) && !TRTutorial.ItemComplete(TRTutorialStep.Step21))
+            || (TRTutorial.ItemComplete(TRTutorialStep.Step29) && !TRTutorial.ItemComplete(TRTutorialStep.Step31)))
+        {
+            TRTutorial.Show(new TRTutorialItem(TRTutorial.ItemComplete(TRTutorialStep.Step29) ? TRTutorialStep.Step31 : TRTutorialStep.Step21, _menuButton.sprite.GlobalRect()));
+        }
+    }
+
     void HandleMenuButton(TRButton btn)
     {
         List<TRMenu> menus = TRGame.instance.menuContainer._menus;
@@ -116,13 +128,13 @@ public class TRHudPage : FContainer
 
     public override void HandleAddedToStage()
     {
-        Futile.instance.SignalUpdate += refresh;
+        Futile.instance.SignalUpdate += HandleUpdate;
         base.HandleAddedToStage();
     }
 
     public override void HandleRemovedFromStage()
     {
-        Futile.instance.SignalUpdate -= refresh;
+        Futile.instance.SignalUpdate -= HandleUpdate;
         base.HandleRemovedFromStage();
     }
 }

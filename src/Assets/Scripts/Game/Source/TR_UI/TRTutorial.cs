@@ -109,10 +109,15 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
         return n <= 1 || _complete[n - 1];
     }
 
+    // When no step is showing (a saved game picking the tutorial up again), the steps before it count as done.
     public static void Show(TRTutorialItem item)
     {
         int n = (int)item.step;
-        if (n == 0 || _complete[n] || !Ready(n)) return;
+        if (n == 0 || _complete[n] || !(Ready(n) || _currentTutorial == null)) return;
+        for (int i = 1; i < n; i++)
+        {
+            _complete[i] = true;
+        }
         _currentTutorial = item;
         _shown[n] = true;
         if (item.rect.width == 0 && item.rect.height == 0)
