@@ -79,6 +79,8 @@ public class TRTrip
     public void updateEndTime()
     {
         TRTrainInfo ti = TRPlayer.TrainInfoWithId(trainID);
+        // a trip the train has set out on keeps its times, though its speed may change on the way (wear, engine swap)
+        if (ti != null && ti.trip == this) return;
         float speed = (ti == null) ? 0 : ti.trainSpeed;
         endTime = (speed <= 0) ? startTime : startTime.AddSeconds(distance * secondsPerMileAtFullSpeed / speed);
     }
