@@ -653,8 +653,6 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
         if (dlg.buttonIdx == 1) { // YES
 
-            _trainArrive = true;
-
             int bux = (int)_trainInfo.trip.secondsLeft() / 60;
 
             if (bux < 1) bux = 1;
@@ -668,6 +666,8 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
             }
 
             else {
+
+                _trainArrive = true;
 
                 TRPlayer.bux -= bux;
 
