@@ -69,12 +69,13 @@ public class MenuTests
     // the train sets off on the clock from a neighbouring city to this one
     static void Trip(TRTrainInfo t, int cityID, DateTime start)
     {
-        t.trip = new TRTrip();
-        t.trip.trainID = t.trainID;
-        t.trip.startCityID = t.trip.endCityID = Neighbour(cityID);
-        t.trip.addLeg(cityID);
-        t.trip.startTime = start;
-        t.trip.updateEndTime();
+        TRTrip trip = new TRTrip();
+        trip.trainID = t.trainID;
+        trip.startCityID = trip.endCityID = Neighbour(cityID);
+        trip.addLeg(cityID);
+        trip.startTime = start;
+        trip.updateEndTime();
+        t.trip = trip;
     }
 
     // the game's arrival code unloads and pays these jobs
