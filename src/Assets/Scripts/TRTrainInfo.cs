@@ -160,12 +160,22 @@ public class TRTrip
         complete = true;
     }
 
+    // times are kept to the millisecond, so they read back as they were written
+    public static string Stamp(DateTime d)
+    {
+        return Math.Round(NBUtils.ToUnixTimespan(d) * 1000).ToString("0", CultureInfo.InvariantCulture);
+    }
+
+    public static DateTime FromStamp(string s)
+    {
+        return NBUtils.ConvertFromUnixTimestamp(double.Parse(s, CultureInfo.InvariantCulture) / 1000);
+    }
+
     public string ToBlock()
     {
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         sb.Append("s".blockStr(startCityID) + "e".blockStr(endCityID));
-        sb.Append("st".blockStr(NBUtils.ToUnixTimespan(startTime).ToString("R", CultureInfo.InvariantCulture)));
-        sb.Append("et".blockStr(NBUtils.ToUnixTimespan(endTime).ToString("R", CultureInfo.InvariantCulture)));
+        sb.Append("st".blockStr(Stamp(startTime)) + "et".blockStr(Stamp(endTime)));
         sb.Append("c".blockStr(complete ? 1 : 0) + "o".blockStr(offloadComplete ? 1 : 0));
         sb.Append("lcount".blockStr(legs.Count));
         for (int i = 0; i < legs.Count; i++)
@@ -181,8 +191,8 @@ public class TRTrip
         t.trainID = trainID;
         t.startCityID = int.Parse(b.GetBlock("s"));
         t.endCityID = int.Parse(b.GetBlock("e"));
-        t.startTime = NBUtils.ConvertFromUnixTimestamp(double.Parse(b.GetBlock("st"), CultureInfo.InvariantCulture));
-        t.endTime = NBUtils.ConvertFromUnixTimestamp(double.Parse(b.GetBlock("et"), CultureInfo.InvariantCulture));
+        t.startTime = FromStamp(b.GetBlock("st"));
+        t.endTime = FromStamp(b.GetBlock("et"));
         t.complete = b.GetBlock("c") == "1";
         t.offloadComplete = b.GetBlock("o") == "1";
         int count = int.Parse(b.GetBlock("lcount"));
@@ -239,7 +249,7 @@ public class TRTrainInfo
         name = b.GetBlock("n");
         numTrips = int.Parse(b.GetBlock("nt"));
         fuel = int.Parse(b.GetBlock("f"));
-        lastArrive = NBUtils.ConvertFromUnixTimestamp(double.Parse(b.GetBlock("la"), CultureInfo.InvariantCulture));
+        lastArrive = TRTrip.FromStamp(b.GetBlock("la"));
         lastRepair = int.Parse(b.GetBlock("lr"));
         _color = int.Parse(b.GetBlock("col"));
         trip = TRTrip.FromBlock(b.GetBlock("trip"), trainID);
@@ -255,7 +265,7 @@ public class TRTrainInfo
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         sb.Append("id".blockStr(trainID) + "e".blockStr(engineInfo.engineID) + "lo".blockStr(new string(engineInfo.loadout.ToArray())));
         sb.Append("n".blockStr(name) + "nt".blockStr(numTrips) + "f".blockStr(fuel) + "lr".blockStr(lastRepair) + "col".blockStr(_color));
-        sb.Append("la".blockStr(NBUtils.ToUnixTimespan(lastArrive).ToString("R", CultureInfo.InvariantCulture)));
+        sb.Append("la".blockStr(TRTrip.Stamp(lastArrive)));
         sb.Append("trip".blockStr(trip.ToBlock()));
         sb.Append("jcount".blockStr(jobs.Count));
         for (int i = 0; i < jobs.Count; i++)
