@@ -25,7 +25,6 @@ public class FNode
 
     public FContainer container { get { return _container; } }
     public FStage stage { get { return _stage; } }
-    public bool isOnStage { get { return _isOnStage; } }
 
     public void SetPosition(float x, float y)
     {

@@ -55,7 +55,6 @@ public static class FyberCallback
 
     internal static void RaiseAdAvailable(Ad a) { AdAvailable?.Invoke(a); }
     internal static void RaiseAdNotAvailable(AdFormat f) { AdNotAvailable?.Invoke(f); }
-    internal static void RaiseRequestFail(RequestError e) { RequestFail?.Invoke(e); }
     internal static void RaiseAdFinished(AdResult r) { AdFinished?.Invoke(r); }
 }
 

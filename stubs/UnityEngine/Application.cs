@@ -62,11 +62,16 @@ namespace UnityEngine
         static void Set(string k, object v)
         {
             _prefs[k] = JsonSerializer.SerializeToElement(v);
+            Save();
+        }
+
+        static void Save()
+        {
             File.WriteAllText(FilePath, JsonSerializer.Serialize(_prefs));
         }
 
         public static bool HasKey(string k) { return _prefs.ContainsKey(k); }
-        public static void DeleteKey(string k) { if (_prefs.Remove(k)) File.WriteAllText(FilePath, JsonSerializer.Serialize(_prefs)); }
+        public static void DeleteKey(string k) { if (_prefs.Remove(k)) Save(); }
         public static void SetString(string k, string v) { Set(k, v); }
         public static void SetInt(string k, int v) { Set(k, v); }
         public static void SetFloat(string k, float v) { Set(k, (double)v); }

@@ -75,11 +75,6 @@ namespace UnityEngine
             _touches.Clear();
             inputString = string.Empty;
         }
-
-        internal static void Clear()
-        {
-            EndFrame();
-        }
     }
 
     public enum DeviceType

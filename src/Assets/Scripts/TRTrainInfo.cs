@@ -71,9 +71,10 @@ public class TRTrip
     public void remLastLeg()
     {
         if (legs.Count == 0) return;
-        distance -= legs.GetLastObject().distance;
         legs.RemoveAt(legs.Count - 1);
-        endCityID = legs.Count > 0 ? legs.GetLastObject().endCityID : startCityID;
+        TRTripLeg last = legs.GetLastObject();
+        distance = (last == null) ? 0 : last.distanceComplete;
+        endCityID = (last == null) ? startCityID : last.endCityID;
     }
 
     public void updateEndTime()
@@ -155,8 +156,9 @@ public class TRTrip
     // arrive now
     public void boostTrip()
     {
-        startTime = startTime - (endTime - DateTime.Now);
-        endTime = DateTime.Now;
+        DateTime now = DateTime.Now;
+        startTime = startTime - (endTime - now);
+        endTime = now;
         complete = true;
     }
 

@@ -103,10 +103,11 @@ public class TRHudPage : FContainer
     {
         refresh();
         if (TRTutorial._currentTutorial != null || TRDialogQueue.currentDialog() != null || _closeButton.isVisible) return;
-        if ((TRTutorial.ItemComplete(TRTutorialStep.Step19) && !TRTutorial.ItemComplete(TRTutorialStep.Step21))
-            || (TRTutorial.ItemComplete(TRTutorialStep.Step29) && !TRTutorial.ItemComplete(TRTutorialStep.Step31)))
+        // step 21 after the map is built (19), step 31 after the yard (29)
+        TRTutorialStep step = TRTutorial.ItemComplete(TRTutorialStep.Step29) ? TRTutorialStep.Step31 : TRTutorialStep.Step21;
+        if (TRTutorial.ItemComplete(step - 2) && !TRTutorial.ItemComplete(step))
         {
-            TRTutorial.Show(new TRTutorialItem(TRTutorial.ItemComplete(TRTutorialStep.Step29) ? TRTutorialStep.Step31 : TRTutorialStep.Step21, _menuButton.sprite.GlobalRect()));
+            TRTutorial.Show(new TRTutorialItem(step, _menuButton.sprite.GlobalRect()));
         }
     }
 

@@ -20,7 +20,6 @@ public class TRTutorialItem
 // player dismisses. Steps only go forward: a Show or Complete out of order is ignored.
 public class TRTutorial : FContainer, FSingleTouchableInterface
 {
-    public static TRTutorial instance;
     public static TRTutorialItem _currentTutorial;
     static bool[] _complete = new bool[43];
     static bool[] _shown = new bool[43];
@@ -77,7 +76,6 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
 
     public TRTutorial()
     {
-        instance = this;
         for (int i = 0; i < 4; i++)
         {
             _shade[i] = new FSprite("white_pixel");
@@ -158,7 +156,6 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
 
     static void Message(TRTutorialStep s)
     {
-        _shown[(int)s] = true;
         TRDialog dlg = new TRDialog(_text[(int)s], "continue");
         dlg.SignalSelection += (TRDialog d) => { if (CurrentStep() == s) Complete(s); };
         TRDialogQueue.addDialog(dlg);
