@@ -17,6 +17,12 @@ static class Program
         {
             if (args[i] == "--data") data = args[i + 1];
         }
+        // --editor runs the game as in the Unity editor, where its cheat keys work
+        if (Array.IndexOf(args, "--editor") >= 0)
+        {
+            Application.platform = RuntimePlatform.OSXEditor;
+            Application.isEditor = true;
+        }
         UnityPlayer.Boot(data);
         GameObject scene = new GameObject("Futile");
         scene.AddComponent<Futile>();

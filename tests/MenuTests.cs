@@ -176,6 +176,8 @@ public class MenuTests
         Rect dot = TRCities.cityWithID(52).cityDot.GlobalRect();
         Game.Tap(dot.x + dot.width / 2, dot.y + dot.height / 2);
         Assert.True(TRPlayer.trains.Count == 3 && Game.Train(2).trip.endCityID == 52 && TRPlayer.coins == 2171);
+        // drawn on the map at the end of its leg, in the city it was placed in
+        Assert.Equal(TRTracks.trackWithID(Game.Train(2).trip.legs[0].trackID).distance, Game.Train(2).trip.distanceOnLeg());
         Assert.Equal(0, TRYard.getYardInfo(1, TRYardType.engine).count);
         Assert.True(Label(TRCities.cityWithID(52).name));
     }
@@ -464,7 +466,14 @@ public class MenuTests
         Game.Tap(0, 20);
         Game.Type(to);
         Assert.True(Label(to));
-        Game.Answer("Send");
+        // the answer comes while the code dialog still fades out
+        Vector2 send;
+        Assert.True(FScreenDump.Find("Send", out send));
+        UnityPlayer.Touch(Game.Pixels(send.x, send.y), TouchPhase.Began);
+        Game.Frames();
+        UnityPlayer.Touch(Game.Pixels(send.x, send.y), TouchPhase.Ended);
+        Game.Frames();
+        Thread.Sleep(500);
         Until(() => Game.DialogText() == "Your part has been sent!", "unsent");
         Assert.True(TRPlayer.bux == 6 && TRParts.partsForEngineID(1).count == 1);
     }
@@ -503,7 +512,9 @@ public class MenuTests
         Game.BootPastTutorial();
         Game.Pause(true);
         TRGame game = TRGame.instance;
-        game.Cheat(KeyCode.B);
+        Application.platform = RuntimePlatform.OSXEditor;
+        UnityPlayer.KeyDown(KeyCode.B, true);
+        Game.Frames();
         game.Cheat(KeyCode.C);
         game.Cheat(KeyCode.X);
         Assert.True(TRPlayer.bux == 110 && TRPlayer.coins == 15000 && TRPlayer.level == 2);

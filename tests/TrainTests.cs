@@ -295,9 +295,9 @@ public class TrainTests
         t.jobs.Add(new TRJobInfo(5, 54, 52, 5, TRJobType.Standard, 32));
         Game.Tap("station_focus_traininfo_button");
         Game.Tap("Prairie Steamer");
-        Game.Type("Night Owl\n");
-        Assert.Equal("NIGHT OWL", t.name);
-        Assert.True(Has("label \"NIGHT OWL\" 0,73"));
+        Game.Type("Night Owl Express Line Co\n");
+        Assert.Equal("NIGHT OWL EXPRESS LI", t.name);
+        Assert.True(Has("label \"NIGHT OWL EXPRESS LI\" 0,73"));
 
         Game.Tap("add Fuelcar (0/2)");
         Say("You do not have any Prairie Steamer Fuelcars in your Yard, sorry!", "ok");
@@ -328,7 +328,7 @@ public class TrainTests
         Game.Tap("train_focus_top_button_right");
         Assert.NotEqual(c, t.trainColor);
         Game.Tap("info_button");
-        Say("NIGHT OWL  Speed: 115 MPH Capacity: 9 cars Fuel: 170 Max engines: 2 Max fuelcars: 2", "Continue");
+        Say("NIGHT OWL EXPRESS LI  Speed: 115 MPH Capacity: 9 cars Fuel: 170 Max engines: 2 Max fuelcars: 2", "Continue");
         Game.Tap("shutdown line");
         Game.Answer("Shutdown");
         Assert.Single(TRPlayer.trains);

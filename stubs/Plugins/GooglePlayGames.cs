@@ -1,4 +1,4 @@
-// Stand-in for Google Play Games: never signed in; achievement reports are recorded.
+// Stand-in for Google Play Games: never signed in; achievement reports are recorded and printed.
 using System;
 using System.Collections.Generic;
 
@@ -27,6 +27,7 @@ namespace GooglePlayGames
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
             reported.Add((achievementID, progress));
+            Console.WriteLine("GOOGLE PLAY achievement " + achievementID + " " + progress);
             callback?.Invoke(false);
         }
     }

@@ -9,8 +9,11 @@ public class TRTripLeg
     public int startCityID;
     public int endCityID;
     public int trackID;
-    public float distance;          // length of the track
-    public float distanceComplete;  // trip distance at the end of this leg
+    float _distance, _distanceComplete;
+    // length of the track; a leg made with only its track takes the track's length
+    public float distance { get { return _distance > 0 ? _distance : TRTracks.trackWithID(trackID).distance; } set { _distance = value; } }
+    // trip distance at the end of this leg; such a leg is its trip's first
+    public float distanceComplete { get { return _distanceComplete > 0 ? _distanceComplete : distance; } set { _distanceComplete = value; } }
     public bool legOffload;
 
     public string ToBlock()
@@ -134,6 +137,7 @@ public class TRTrip
     {
         float traveled = distanceTraveled() + 0.01f;
         List<TRTripLeg> list = new List<TRTripLeg>();
+        if (offloadComplete) return list;
         foreach (TRTripLeg leg in legs)
         {
             if (!leg.legOffload && leg.distanceComplete <= traveled) list.Add(leg);

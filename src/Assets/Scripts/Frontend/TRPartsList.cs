@@ -16,6 +16,7 @@ public class TRPartsList : TRMenu
 	private FLabel _codeCursor;
 	private string _lastCodeEntered = "";
 	private TweenChain _cursorBlink;
+	private TRDialog _sendingDlg;
 	
 	public TRPartsList (Dictionary<string ,object> args) : base(args)
 	{
@@ -237,7 +238,7 @@ public class TRPartsList : TRMenu
 		if (dlg.buttonIdx == 1) {
 			TRPartsInfo part = (TRPartsInfo)dlg.data;
 			if (_codeLbl.text.Length > 0 && part != null) {
-				TRDialog _dlg = new TRDialog("Sending...",null,false);
+				TRDialog _dlg = _sendingDlg = new TRDialog("Sending...",null,false);
 				TRDialogQueue.addDialog(_dlg);
 				
 				_giftingPart = part;
@@ -318,7 +319,7 @@ public class TRPartsList : TRMenu
 		TRGiftClient giftClient = (TRGiftClient)((Futile.instance as MonoBehaviour).gameObject.GetComponent(typeof(TRGiftClient)));
 		giftClient.SignalGiftSent -= HandleGiftSent;
 		
-		TRDialogQueue.removeCurrentDialog();
+		TRDialogQueue.removeDialog(_sendingDlg);
 		if (success) {
 			TRPlayer.bux -= TRParts.craftCostForEngineID(_giftingPart.engineId);
 			if (_giftingPart.count > 0)

@@ -400,18 +400,18 @@ public class TRTrainInfoMenu : TRMenu
             if (_touchKeyboard != null)
             {
                 _trainName.text = NBUtils.cleanString(_touchKeyboard.text, string.Empty).ToUpper();
-                if (_touchKeyboard.done)
-                {
-                    _touchKeyboard.active = false;
-                    _touchKeyboard = null;
-                    saveName();
-                    TRGame.blockPlaySync = false;
-                }
             }
 
             int maxTxtLngth = 20;
             if (_trainName.text.Length > maxTxtLngth)
                 _trainName.text = _trainName.text.Substring(0, maxTxtLngth);
+            if (_touchKeyboard != null && _touchKeyboard.done)
+            {
+                _touchKeyboard.active = false;
+                _touchKeyboard = null;
+                saveName();
+                TRGame.blockPlaySync = false;
+            }
             if (_trainName.text != string.Empty)
             {
                 _cursor.x = _trainName.textRect.width / 2;
