@@ -78,15 +78,17 @@ public static class TRUtils
         return jobs;
     }
 
+    // a city the player sees on the map: the station drops the jobs to those not yet unlocked
     static int randomDestination(TRCity from, System.Random rand)
     {
+        List<TRCity> cities = TRCities.visableCities;
         int total = 0;
-        foreach (TRCity c in TRCities.cities)
+        foreach (TRCity c in cities)
         {
             total += from.weightToCity(c);
         }
         int pick = rand.Next(Math.Max(total, 1));
-        foreach (TRCity c in TRCities.cities)
+        foreach (TRCity c in cities)
         {
             pick -= from.weightToCity(c);
             if (pick < 0)
