@@ -154,6 +154,7 @@ public class TRPlayer
         NBAchievement.FromBlock(block.GetBlock("ach"));
         TRTips.FromBlock(block.GetBlock("tips"));
         TRTutorial.FromBlock(block.GetBlock("tut"));
+        TRTutorial.checkpoint = block;
         int snd = int.Parse(block.GetBlock("snd"));
         NBSoundManager.isMusicMuted = (snd & 1) != 0;
         NBSoundManager.isSFXMuted = (snd & 2) != 0;
@@ -182,10 +183,10 @@ public class TRPlayer
         return sb.ToString();
     }
 
-    // locally and to the cloud copy
+    // locally and to the cloud copy (in the middle of the tutorial, as the tutorial keeps it)
     public static void saveGame()
     {
-        string block = ToBlockStr();
+        string block = TRTutorial.SaveBlock();
         PlayerPrefs.SetString("TRBLOCK", block);
         P31Prefs.setString("TRBLOCK", block);
         P31Prefs.synchronize();

@@ -84,9 +84,11 @@ public class TRHudPage : FContainer
     }
 
     // Closes what is open (whoever listens), and leads the tutorial from the close button to the menu button.
+    // A tap on it closes only at the steps that ask for it: another step's highlight may hold the button too.
     public void closeButton(TRButton btn)
     {
         TRTutorialStep step = TRTutorial.CurrentStep();
+        if (btn != null && TRTutorial.tutorialShowing && step != TRTutorialStep.Step20 && step != TRTutorialStep.Step30) return;
         if (SignalClose != null)
         {
             SignalClose(btn);

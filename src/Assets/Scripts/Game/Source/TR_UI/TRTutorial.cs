@@ -24,6 +24,16 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
     static bool[] _complete = new bool[43];
     static bool[] _shown = new bool[43];
 
+    // The steps a started game's pages and HUD show again, each at the start of a stretch of steps.
+    // The game is kept as it was when the last of them showed (or was loaded); a save in the middle
+    // of a stretch writes that instead, so a restart goes on from the stretch's start with nothing done twice.
+    static readonly TRTutorialStep[] _takenUp = {
+        TRTutorialStep.Step1, TRTutorialStep.Step3, TRTutorialStep.Step7, TRTutorialStep.Step8, TRTutorialStep.Step13,
+        TRTutorialStep.Step16, TRTutorialStep.Step20, TRTutorialStep.Step21, TRTutorialStep.Step30, TRTutorialStep.Step31
+    };
+    public static string checkpoint;
+    static TRTutorialItem _checkpointItem;
+
     static string[] _text = {
         "",
         "Tap the list button to see your railroads.",
@@ -166,15 +176,30 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
         _complete = new bool[43];
         _shown = new bool[43];
         _currentTutorial = null;
+        checkpoint = null;
     }
 
-    // completed steps are kept with the game; a loaded game never takes progress back
+    // completed steps are kept with the game; a loaded game never takes progress back,
+    // and its pages take the tutorial up again where they are
     public static void FromBlock(string block)
     {
         foreach (TRTutorialStep s in NBUtils.enumsFromStr<TRTutorialStep>(block))
         {
             _complete[(int)s] = true;
         }
+        _currentTutorial = null;
+    }
+
+    static bool TakenUp(TRTutorialItem item)
+    {
+        return Array.IndexOf(_takenUp, item.step) >= 0;
+    }
+
+    // the game to save
+    public static string SaveBlock()
+    {
+        if (_currentTutorial != null && !TakenUp(_currentTutorial) && checkpoint != null) return checkpoint;
+        return TRPlayer.ToBlockStr();
     }
 
     public static string ToBlock()
@@ -210,6 +235,11 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
     void HandleUpdate()
     {
         TRTutorialItem item = _currentTutorial;
+        if (item != null && item != _checkpointItem && TakenUp(item))
+        {
+            _checkpointItem = item;
+            checkpoint = TRPlayer.ToBlockStr();
+        }
         isVisible = HasRect(item) && !Suspended();
         if (!isVisible) return;
 
