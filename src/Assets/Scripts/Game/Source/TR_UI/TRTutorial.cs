@@ -235,6 +235,7 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
     void HandleUpdate()
     {
         TRTutorialItem item = _currentTutorial;
+        // kept a frame after the step shows, once the page that showed it has finished (the map unlocks its cities after Show)
         if (item != null && item != _checkpointItem && TakenUp(item))
         {
             _checkpointItem = item;
