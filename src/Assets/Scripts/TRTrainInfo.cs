@@ -135,9 +135,9 @@ public class TRTrip
     // legs whose end has been passed and whose cars have not been unloaded
     public List<TRTripLeg> legsNeedOffload()
     {
-        float traveled = distanceTraveled() + 0.01f;
         List<TRTripLeg> list = new List<TRTripLeg>();
         if (offloadComplete) return list;
+        float traveled = distanceTraveled() + 0.01f;
         foreach (TRTripLeg leg in legs)
         {
             if (!leg.legOffload && leg.distanceComplete <= traveled) list.Add(leg);
