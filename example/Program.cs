@@ -17,11 +17,12 @@ static class Program
         {
             if (args[i] == "--data") data = args[i + 1];
         }
-        // --editor runs the game as in the Unity editor, where its cheat keys work
+        // --editor runs the game as in the Unity editor, where its cheat keys work, on a desktop (no on-screen keyboard)
         if (Array.IndexOf(args, "--editor") >= 0)
         {
             Application.platform = RuntimePlatform.OSXEditor;
             Application.isEditor = true;
+            SystemInfo.deviceType = DeviceType.Desktop;
         }
         UnityPlayer.Boot(data);
         GameObject scene = new GameObject("Futile");

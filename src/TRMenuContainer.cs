@@ -15,6 +15,7 @@ public class TRMenuContainer : FContainer
 		
 		if(allowBack)
 		{
+			TRGame.instance.gameHud.SignalClose -= goBack;
 			TRGame.instance.gameHud.SignalClose += goBack;
 		}
 		
@@ -41,6 +42,10 @@ public class TRMenuContainer : FContainer
 		RemoveAllChildren();
 		
 		_menus.Clear();
+		
+		TRGame.instance.gameHud.hideClose(null);
+		
+		TRGame.instance.gameHud.SignalClose -= goBack;
 	}
 	
 	public void goBack(TRButton btn)

@@ -132,14 +132,14 @@ public class TROptionsMenu : TRMenu
 		{
 			
 			Social.localUser.Authenticate(delegate(bool success) {
+				if(!success) return;
 				
 				PlayerPrefs.SetInt("Google_Play",1);
 				
 				TRGame.instance.HandlePlayAuth();
 				
+				RemoveChild(btn);
 			});
-			
-			RemoveChild(btn);
 		}
 	}
 	

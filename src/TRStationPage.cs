@@ -592,7 +592,9 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
 			engine.scale = 0.25f;
 			engine.x = engine.engineLength / 2 * engine.scale;
 			engine.y = 34;
+			dlg2.AddChild(engine);
 			TRDialogQueue.addDialog(dlg2);
+			return;
 		}
 		
 		Dictionary<string, object> jobArgs = new Dictionary<string, object>();

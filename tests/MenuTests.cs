@@ -99,7 +99,8 @@ public class MenuTests
         TRMenu menu = TRMenuContainer.menus[0];
         foreach (string e in new[] { "menu_craft", "menu_newrr", "menu_events" }) Assert.Equal(0.2f, Alpha(menu, e));
         Assert.Equal(1f, Alpha(menu, "menu_options"));
-        Assert.Equal(1, Count("badge"));
+        // the Shop's, and the trains list's for the train that has arrived
+        Assert.Equal(2, Count("badge"));
         Assert.True(Label("!"));
         Game.Tap("menu_craft");
         Game.Tap("menu_newrr");
@@ -109,7 +110,7 @@ public class MenuTests
         TRPlayer.xp = 1000;
         Game.Tap("menu_close");
         Game.Tap("hud_menu_button");
-        Assert.Equal(3, Count("badge"));
+        Assert.Equal(4, Count("badge"));
         Assert.True(Label((TREvents.EventGoal - TREvents.TotalDelivered()).ToString()));
         Game.Tap("menu_craft");
         Assert.IsType<TRCraftMenu>(TRMenuContainer.menus[1]);
@@ -137,8 +138,10 @@ public class MenuTests
         Game.Pause(true);
         Assert.NotEmpty(AndroidNotifications.scheduled);
 
+        // the sign-in stand-in never signs in: the button stays
         Game.Tap("google");
-        Assert.Equal(0, Count("google"));
+        Assert.Equal(1, Count("google"));
+        Assert.False(PlayerPrefs.HasKey("Google_Play"));
 
         TREvents.MakeDeliveries(5);
         Game.Tap("delete");
@@ -308,6 +311,13 @@ public class MenuTests
         Game.Answer("sell");
         Assert.Equal(8800, TRPlayer.coins);
         Assert.Equal(0, TRYard.getYardInfo(1, TRYardType.engine).count);
+        // a fuel car's info is the fuel car's
+        TRYard.addItem(1, TRYardType.fuel, 1);
+        Game.Tap("menu_close");
+        Menu("menu_craft");
+        Game.Tap("station_focus_traininfo_button");
+        Game.Tap("info_button");
+        Assert.Contains("Base Fuel: 300", Game.DialogText());
     }
 
     // Job 21: story, goal, progress; event jobs count; the goal pays 20 bux and a crate.
@@ -343,7 +353,10 @@ public class MenuTests
         Arrive(Game.Train(0), to, new TRJobInfo(ev.jobcar, from, to, 2, TRJobType.Standard, 1));
         Assert.Equal(goal + 1, TREvents.TotalDelivered());
         Assert.Null(Game.DialogText());
+        // a story of one word is shown like any other, with the rest of the event
+        ev.story = "party";
         Menu("menu_events");
+        Assert.True(Label("party"));
         Assert.True(Label("You've completed the event!\nCheck back tomorrow for a new one!"));
     }
 

@@ -18,6 +18,10 @@ public class StartTests
         Assert.True(Game.Shows("\"5,000\"") && Game.Shows("\"10\""));
         Assert.Equal(TRTutorialStep.Step1, TRTutorial.CurrentStep());
         Assert.Contains("Tap the list button", Game.TutorialText());
+        // the parts list opens empty before the tutorial reaches it
+        TRGame.instance.menuContainer.addMenu(new TRPartsList(new Dictionary<string, object>()));
+        Game.Frames();
+        Assert.True(Game.Shows("You have no parts"));
     }
 
     // Job 2: quit saves every part of the game; the next start with the same folder brings it all back.
@@ -123,12 +127,20 @@ public class StartTests
         TRGame.instance.menuContainer.addMenu(new TRBankMenu(new Dictionary<string, object>()));
         Game.Key(KeyCode.Escape);
         Assert.IsType<TRMainMenu>(TRGame.instance.menuContainer._menus.GetLastObject());
+        // the X goes back one menu at a time
+        Game.Tap("menu_close");
+        Assert.IsType<TRBankMenu>(TRGame.instance.menuContainer._menus.GetLastObject());
         Game.Tap("menu_close");
         Game.Key(KeyCode.Escape);
         Assert.Equal("Would you like to quit?", Game.DialogText());
         Game.Key(KeyCode.Escape);
         Assert.Null(TRDialogQueue.currentDialog());
         Assert.False(UnityPlayer.quitRequested);
+        // back twice at once: the question goes while it still pops up
+        UnityPlayer.KeyDown(KeyCode.Escape);
+        Game.Frames();
+        Game.Key(KeyCode.Escape);
+        Assert.Null(TRDialogQueue.currentDialog());
         Game.Key(KeyCode.Escape);
         Game.Answer("Quit");
         Assert.True(UnityPlayer.quitRequested);

@@ -13,9 +13,16 @@ public class TrainTests
         Game.BootPastTutorial();
         TRTrainInfo t = Game.Train();
         t.jobs.Add(new TRJobInfo(5, 54, 52, 2, TRJobType.Standard, 1));
+        TRScenery scenery = TRSceneries.instance().sceneryWithID(1);
+        scenery.flybyCount = 0;
         Depart();
         Assert.True(Game.Shows("4m 4") && Game.Shows("s @ 100 MPH"));
         Assert.True(Has("sprite 01_tracks") && Has("sprite progbar_slice"));
+        // the strip scrolls at the scenery's speed, whatever the number of flybys
+        FRepeatSprite strip = (FRepeatSprite)Futile.DrawOrder().Find(n => n is FRepeatSprite && ((FRepeatSprite)n).element.name.EndsWith("_strip"));
+        float scroll = strip.scrollX;
+        Game.Frames();
+        Assert.Equal(scenery.midgroundScroll * t.trainSpeed * 2, Math.Abs(strip.scrollX - scroll), 3);
 
         int coins = TRPlayer.coins;
         Game.Frames(70);
@@ -123,7 +130,7 @@ public class TrainTests
             Game.Answer(answers[i]);
             Assert.Equal(replies[i], Game.DialogText());
             if (i < 2) Game.Answer(i == 0 ? "ok" : "OK");
-            Game.Tap("menu_close");
+            Assert.Empty(TRMenuContainer.menus);
         }
         Assert.False(t.isBroken());
         Assert.Equal(3100, TRPlayer.coins);
@@ -186,6 +193,28 @@ public class TrainTests
         Assert.Equal(52, t.trip.endCityID);
         Assert.False(t.trip.complete);
         Assert.Equal(70, t.currentFuel);
+    }
+
+    // Job 9 at tutorial step 39 (city 54): the track there is held by a train on it, so it cannot be claimed.
+    [Fact]
+    public void TrackOfATrainOnItCannotBeClaimed()
+    {
+        if (Game.Fresh(this)) return;
+        Game.BootPastTutorial();
+        TRTrainInfo t = Game.Train(1);
+        Game.Send(Game.Train(0), 52);
+        Game.Send(t, 52);
+        Game.EndTrip(t);
+        Game.Frames(3);
+        t.fuel = 150;
+        TRTutorial.Reset();
+        TRTutorial.FromBlock("1,2,3,4,5,6,7,8,9,10,11,12,13,14,15,16,17,18,19,20,21,22,23,24,25,26,27,28,29,30,31,32,33,34,35,36,37,38");
+        TRGame.viewTrain(t);
+        Game.Settle();
+        Game.Tap("station_focus_jobs_button");
+        Rect city = TRTutorial._currentTutorial.rect;
+        Game.Tap(city.x + city.width / 2, city.y + city.height / 2);
+        Assert.Equal("You cannot purchase a track while another train is on it!", Game.DialogText());
     }
 
     // Job 10: the arrows cycle the trains, the level button tells the xp, the list shows arrived trains first.
@@ -340,6 +369,14 @@ public class TrainTests
         Game.Tap("shutdown line");
         Game.Answer("Shutdown");
         Assert.Equal("Cannot shutdown railroad, you must have at least one railroad in operation!", Game.DialogText());
+        Game.Answer("Continue");
+
+        // on a desktop the name is typed to the game, and Enter lets the cloud sync again
+        SystemInfo.deviceType = DeviceType.Desktop;
+        Game.Tap(Game.Train().name);
+        Game.Type("Owl\n");
+        Assert.Equal("OWL", Game.Train().name);
+        Assert.False(TRGame.blockPlaySync);
     }
 
     // Job 13: the station menu shows the stockyard and its cars, and sells the upgrade for bux.

@@ -427,9 +427,7 @@ public class TRJobsMapList : TRMenu, FSingleTouchableInterface
 			TRCityDot dot = _map.cityDotForCityID(52);
 			dot.SignalSelect -= HandleTutorialSelect;
 			TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step6, departBtn.sprite.GlobalRect()));
-		}
-		
-		if(!TRTutorial.ItemComplete(TRTutorialStep.Step12)){
+		} else if(!TRTutorial.ItemComplete(TRTutorialStep.Step12)){
 			if(TRTutorial.CurrentStep() == TRTutorialStep.Step11)
 				TRTutorial.Complete(TRTutorialStep.Step11);
 			

@@ -303,11 +303,11 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
                 flyby.x -= _scenery.flybyScroll * (float)_flybySpeed * (float)_facing * 10 * Time.deltaTime * 60;
             }
 
-            _midground.scrollX = (_midground.scrollX + (_scenery.midgroundScroll * (float)_flybySpeed * (float)_facing * 2 * Time.deltaTime * 60)) % _midground.textureRect.width;
-
-            _bg.scrollX += (_scenery.bgScroll * (float)_flybySpeed * (float)_facing / 2 * Time.deltaTime * 60);
-
         }
+
+        _midground.scrollX = (_midground.scrollX + (_scenery.midgroundScroll * (float)_flybySpeed * (float)_facing * 2 * Time.deltaTime * 60)) % _midground.textureRect.width;
+
+        _bg.scrollX += (_scenery.bgScroll * (float)_flybySpeed * (float)_facing / 2 * Time.deltaTime * 60);
 
         _flyCoin.x -= 15 * (float)_flybySpeed * (float)_facing * Time.deltaTime * 60;
 

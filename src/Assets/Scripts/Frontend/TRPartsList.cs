@@ -63,7 +63,7 @@ public class TRPartsList : TRMenu
 			AddChild(emptyLbl);
 		}
 		
-		if (!TRTutorial.ItemComplete(TRTutorialStep.Step26)) {
+		if (!TRTutorial.ItemComplete(TRTutorialStep.Step26) && _list.itemCount() > 0) {
 			if (TRTutorial.CurrentStep() == TRTutorialStep.Step25) TRTutorial.Complete(TRTutorialStep.Step25);
 			TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step26,_list.itemAtIndex(0).GlobalRect()));
 		}
@@ -80,10 +80,12 @@ public class TRPartsList : TRMenu
 		TRGame.Log("TRParts.count: " + parts.Count);
 		for (int i=0; i < parts.Count; i++) {
 			TRPartsInfo part = parts[i];
-			TRListItem item = new TRListItem("passenger_list_item", part, 0);
-			item.SignalDrawItem += drawItem;
-			TRGame.Log("_list.addItem(" + part + ")");
-			_list.addItem(item);
+			if (part.count > 0) {
+				TRListItem item = new TRListItem("passenger_list_item", part, 0);
+				item.SignalDrawItem += drawItem;
+				TRGame.Log("_list.addItem(" + part + ")");
+				_list.addItem(item);
+			}
 		}
 		
 		_list.marginBottom = _bottomHeight;
@@ -235,6 +237,12 @@ public class TRPartsList : TRMenu
 	}
 	
 	public void HandleCodeEntryDlg (TRDialog dlg) {
+		_cursorBlink.destroy();
+		_textBoxOn = false;
+		if (_touchKeyboard != null) {
+			_touchKeyboard.active = false;
+			_touchKeyboard = null;
+		}
 		if (dlg.buttonIdx == 1) {
 			TRPartsInfo part = (TRPartsInfo)dlg.data;
 			if (_codeLbl.text.Length > 0 && part != null) {

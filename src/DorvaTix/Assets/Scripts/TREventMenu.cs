@@ -29,7 +29,6 @@ public class TREventMenu : TRMenu {
 		
 		if(words.Length <= 1) {
 			storyLbl.text = story;
-			return;
 		} else {
 			FLabel temp = new FLabel("silkscreen",string.Empty);
 			
@@ -47,11 +46,11 @@ public class TREventMenu : TRMenu {
 				}
 			}
 			
-			storyLbl.anchorY = 1.0f;
-			storyLbl.y = title.y-14.0f;
 			storyLbl.text = temp.text;
-			AddChild(storyLbl);
 		}
+		storyLbl.anchorY = 1.0f;
+		storyLbl.y = title.y-14.0f;
+		AddChild(storyLbl);
 		
 		int fromCityId = TREvents.eventCityId;
 		int toCityId = fromCityId;

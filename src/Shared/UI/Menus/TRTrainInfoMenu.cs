@@ -390,6 +390,8 @@ public class TRTrainInfoMenu : TRMenu
                 else if (curChar == '\n')
                 {
                     saveName();
+                    TRGame.blockPlaySync = false;
+                    break;
                 }
                 else
                 {

@@ -92,6 +92,7 @@ public class TRTrainSwitcher : FContainer {
         _listBadge.anchorY = 0;
         _listBadge.anchorX = 0;
         _listBadge.SetPosition(-_listBtn.width/2, _listBtn.height / 2);
+        _listBtn.AddChild(_listBadge);
 
         _badgeLbl = new FLabel("silkscreen", "");
         _badgeLbl.SetAnchor(0.5f, 0.5f);

@@ -204,7 +204,7 @@ public class TRYardList: TRMenu
 		_list.marginBottom =  TRGame.instance.gameHud.bottomHeight;
 		
 		if (_bottomHeight > 0) {
-			_list.marginBottom += _bottomHeight;
+			_list.marginBottom = _bottomHeight;
 		}
 		
 		_list.y = listY ;
@@ -221,7 +221,7 @@ public class TRYardList: TRMenu
 		TRListItem listItem = (TRListItem)btn.data;
 		TRYardInfo yi = (TRYardInfo)listItem.itemObj;
 		
-		TREngineInfo ei = new TREngineInfo(yi.engineID, "E");
+		TREngineInfo ei = new TREngineInfo(yi.engineID, yi.partType == TRYardType.engine ? "E" : "F");
 		string engineSpeed = ((int)(ei.speed * 500f)).ToString() + " MPH";
 		
 		TRDialog dlg = new TRDialog(ei.name + "\n\nSpeed: " + engineSpeed + "\nBase Capacity: " + ei.maxCars + " cars" +

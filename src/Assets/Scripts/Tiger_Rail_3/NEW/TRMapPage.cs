@@ -381,10 +381,10 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 			_mapContain.x = -(_mapBG.width/2*_mapContain.scale)+_halfScreenWidth;
 		}
 
-		if(_dragVel.x < 0.00001f){
+		if(Mathf.Abs(_dragVel.x) < 0.00001f){
 			_mapContain.x = Mathf.RoundToInt(_mapContain.x);
 		}
-		if(_dragVel.y < 0.00001f){
+		if(Mathf.Abs(_dragVel.y) < 0.00001f){
 			_mapContain.y = Mathf.RoundToInt(_mapContain.y);
 		}
 	}
@@ -503,7 +503,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 					}
 				}
 
-				if(!TRTutorial.ItemComplete(TRTutorialStep.Step41)){
+				if(_mjlist != null && !TRTutorial.ItemComplete(TRTutorialStep.Step41)){
 					TRTutorial.Complete(TRTutorialStep.Step40);
 					
 					TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step41,FSpriteExtension.GlobalRect(_mjlist.departBtn.sprite)));
@@ -590,7 +590,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 
 								}
 
-								if(!TRTutorial.ItemComplete(TRTutorialStep.Step40)){
+								if(nd != null && !TRTutorial.ItemComplete(TRTutorialStep.Step40)){
 									TRTutorial.Complete(TRTutorialStep.Step39);
 									
 									TRPlayer.coins += pt.BuyCost(_departTrain.engineInfo);
@@ -1116,7 +1116,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 			
 			if(_departTrip.legs.Count>0){
 				_undoBtn.isVisible = true;
-				_departTrainMap.rotation = remTrack.rotationTrain(_departTrip.legs.GetLastObject<TRTripLeg>().startCityID,_departTrip.legs.GetLastObject<TRTripLeg>().distance);
+				_departTrainMap.rotation = TRTracks.trackWithID(_departTrip.legs.GetLastObject<TRTripLeg>().trackID).rotationTrain(_departTrip.legs.GetLastObject<TRTripLeg>().startCityID,_departTrip.legs.GetLastObject<TRTripLeg>().distance);
 			}else{
 				_undoBtn.isVisible = false;
 				TRTrack useTrack = TRTracks.trackWithID(_departTrain.trip.currentLeg().trackID);

@@ -44,8 +44,9 @@ public class TRDialogQueue : FContainer
 			if (_currentDlg.shouldPop){
 				_currentDlg.scale = 0.0f;
 				_currentDlg.popping ();
+				TRDialog popDlg = _currentDlg;
 				Go.to(_currentDlg, 0.15f, new TweenConfig().floatProp("scale",1.0f).setDelay(0.0f).onComplete((AbstractTween c)=>{
-					_currentDlg.popDone();
+					popDlg.popDone();
 				}));
 			}
 

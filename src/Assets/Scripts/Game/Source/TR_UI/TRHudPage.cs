@@ -95,6 +95,8 @@ public class TRHudPage : FContainer
         }
         if (step == TRTutorialStep.Step20 || step == TRTutorialStep.Step30)
         {
+            // the menu button comes next, so the main menu under the yard closes too
+            TRGame.instance.menuContainer.dismissAllMenus();
             TRTutorial.Complete(step);
             TRTutorial.Show(new TRTutorialItem(step + 1, _menuButton.sprite.GlobalRect()));
         }
