@@ -47,9 +47,14 @@ static class Program
         return 0;
     }
 
-    static float Num(string s)
+    // the command's numbers from w[1] on, false when there are too few or one is not a number
+    static bool Nums(string[] w, float[] n)
     {
-        return float.Parse(s, CultureInfo.InvariantCulture);
+        for (int i = 0; i < n.Length; i++)
+        {
+            if (i + 1 >= w.Length || !float.TryParse(w[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i])) return false;
+        }
+        return true;
     }
 
     // screen points (origin at the centre) to Unity's pixels (origin bottom left)
@@ -88,7 +93,13 @@ static class Program
                 Touch(p.x, p.y, TouchPhase.Ended);
                 return true;
             case "drag":
-                float x1 = Num(w[1]), y1 = Num(w[2]), x2 = Num(w[3]), y2 = Num(w[4]);
+                float[] d = new float[4];
+                if (!Nums(w, d))
+                {
+                    Console.WriteLine("drag takes X1 Y1 X2 Y2");
+                    return true;
+                }
+                float x1 = d[0], y1 = d[1], x2 = d[2], y2 = d[3];
                 Touch(x1, y1, TouchPhase.Began);
                 for (int i = 1; i <= 5; i++) Touch(x1 + (x2 - x1) * i / 5, y1 + (y2 - y1) * i / 5, TouchPhase.Moved);
                 Touch(x2, y2, TouchPhase.Ended);
@@ -103,8 +114,14 @@ static class Program
                 UnityPlayer.Type(rest.Replace("\\n", "\n").Replace("\\b", "\b"));
                 return true;
             case "wait":
+                float[] s = new float[1];
+                if (!Nums(w, s))
+                {
+                    Console.WriteLine("wait takes SECONDS");
+                    return true;
+                }
                 Stopwatch clock = Stopwatch.StartNew();
-                int frames = (int)(Num(w[1]) * 60);
+                int frames = (int)(s[0] * 60);
                 for (int i = 1; i < frames && !UnityPlayer.quitRequested; i++)
                 {
                     UnityPlayer.Frame();

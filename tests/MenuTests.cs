@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Area730.Notifications;
 using GooglePlayGames;
@@ -125,6 +126,11 @@ public class MenuTests
         Trip(Game.Train(1), 52, DateTime.Now);
         Menu("menu_options");
         Assert.True(Label("Music on") && Label("sfx on") && Label("on"));
+        // a track that ends is followed by the next
+        Assert.Contains("audio music1", AudioSource.Describe());
+        ((AudioSource)typeof(NBSoundManager).GetField("_music", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Stop();
+        Game.Frames();
+        Assert.Contains("audio music2", AudioSource.Describe());
         Game.Tap("Music on");
         Assert.True(NBSoundManager.isMusicMuted && Label("Music off"));
         Assert.DoesNotContain(AudioSource.Describe(), l => l.StartsWith("audio music"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Area730.Notifications;
 using UnityEngine;
@@ -22,6 +23,29 @@ public class StartTests
         TRGame.instance.menuContainer.addMenu(new TRPartsList(new Dictionary<string, object>()));
         Game.Frames();
         Assert.True(Game.Shows("You have no parts"));
+    }
+
+    // Job 1 where a comma is the decimal separator: the data tables read the same.
+    [Fact]
+    public void DataTablesReadTheSameWithADecimalComma()
+    {
+        if (Game.Fresh(this)) return;
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            Game.Boot();
+            Assert.Equal("100 MPH", Game.Train().trainSpeedMPH());
+            Assert.Equal(1f, new TRJobInfo(1, 54, 52, 1, TRJobType.Standard, 1).valueModifier);
+            Assert.Equal(0.1f, TRSceneries.instance().sceneryWithID(1).bgScroll);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     // Job 2: quit saves every part of the game; the next start with the same folder brings it all back.

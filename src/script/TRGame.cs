@@ -1171,13 +1171,17 @@ public class TRGame
     {
         if (dlg.buttonIdx == 1)
         {
-            NBSoundManager.StopMusic();
             if (videoAd != null)
             {
+                NBSoundManager.StopMusic();
                 TRPlayer.saveGame();
                 Screen.sleepTimeout = SleepTimeout.NeverSleep;
                 WatchingVideo = true;
                 videoAd.Start();
+            }
+            else
+            {
+                DoVideoError();
             }
         }
         else

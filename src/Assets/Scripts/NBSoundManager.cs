@@ -7,13 +7,11 @@ public class NBSoundManager
     public static bool isMusicMuted;
     public static bool isSFXMuted;
 
-    // the tracks are about this long
-    const float trackLength = 150f;
-
     static string _prefix = string.Empty;
     static AudioSource _music, _loop, _sfx;
     static int _track = -1;
-    static float _trackEnd;
+    // a track was started and not stopped: when it ends, the next one plays
+    static bool _musicOn;
 
     public static void SetResourcePrefix(string p)
     {
@@ -41,7 +39,7 @@ public class NBSoundManager
         _track = (track >= 0) ? track % _numTracks : (_track + 1) % _numTracks;
         _music.clip = Clip("music" + (_track + 1));
         _music.Play();
-        _trackEnd = Time.time + trackLength;
+        _musicOn = true;
     }
 
     public static void PlayMusic()
@@ -52,11 +50,12 @@ public class NBSoundManager
     public static void StopMusic()
     {
         _music.Stop();
+        _musicOn = false;
     }
 
     public static void CheckTrackComplete()
     {
-        if (_music.isPlaying && Time.time >= _trackEnd) PlayMusicTrack();
+        if (_musicOn && !_music.isPlaying) PlayMusicTrack();
     }
 
     public static void PlaySound(string name, float volume = 1)

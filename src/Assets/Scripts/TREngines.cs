@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Random = System.Random;
 
@@ -160,6 +161,10 @@ public class TREngine: FContainer
             this.RemoveChild(engImg);
         }
         this.imgs.Clear();
+        if (this.bitizen != null) {
+            this.RemoveChild(this.bitizen);
+            this.bitizen = null;
+        }
     }
 }
 
@@ -202,7 +207,7 @@ public class TREngineInfo {
         for (int a = 1; a < array.Length; a++) {
             string[] infoArray = array[a].Split(',');
             if (Int32.Parse(infoArray[0]) == id) {
-				this._speed = float.Parse(infoArray[4]);
+				this._speed = float.Parse(infoArray[4], CultureInfo.InvariantCulture);
 				this._maxCars = Int32.Parse(infoArray[3]);
 				this.trackID = Int32.Parse(infoArray[5]);
 				this.name = infoArray[1].Trim();

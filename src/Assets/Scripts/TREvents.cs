@@ -37,7 +37,7 @@ public class TREvents
 
     static int eseed = 0;
 
-    public static Color eColor = new Color(0, 198.0f/255.0f, 255.0f);
+    public static Color eColor = new Color(0, 198.0f/255.0f, 255.0f/255.0f);
 
     public static List<TREventInfo> events = new List<TREventInfo>();
 
@@ -128,6 +128,7 @@ public class TREvents
 
     // Gets the current event story, and populates the city name into it
     public static string CurrentStory() {
+        TREvents.CurrentEvent(); // Set current event from seed
 
         TRCity curCity = TRCities.cityWithID(TREvents.eventCityId);
 

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using System.Globalization;
 
 // Represents a Scenery entry from the sceneries table
 public class TRScenery
@@ -17,11 +18,11 @@ public class TRScenery
     {
         string[] items = sceneryString.Split(new char[]{','});
         this.sceneryID = Int32.Parse(items[0]);
-        this.bgScroll = float.Parse(items[1]);
-        this.midgroundScroll = float.Parse(items[2]);
-        this.flybyScroll = float.Parse(items[3]);
+        this.bgScroll = float.Parse(items[1], CultureInfo.InvariantCulture);
+        this.midgroundScroll = float.Parse(items[2], CultureInfo.InvariantCulture);
+        this.flybyScroll = float.Parse(items[3], CultureInfo.InvariantCulture);
         this.flybyCount = Int32.Parse(items[4]);
-        this.flybyFreq = float.Parse(items[5]);
+        this.flybyFreq = float.Parse(items[5], CultureInfo.InvariantCulture);
     }
 
     void Start()

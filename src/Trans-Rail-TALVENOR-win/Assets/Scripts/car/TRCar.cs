@@ -58,7 +58,7 @@ public class TRCar : FContainer
       
       if (carInfo.type == "p") {
         System.Random r = new System.Random(carInfo.passSeed + carNum);
-        int pCount = 1+(r.Next() % (maxPassengers-1));
+        int pCount = 1+(r.Next() % maxPassengers);
         for (int i = 0; i < pCount;i++) {
             
             // E V E N T --------------

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class TRJobDistCompare : IComparer<TRJobInfo>
 {
@@ -133,8 +134,8 @@ public class TRJobInfo
         string[] carStrings = carsFile.text.Split(new char[]{'\n'});
         for (int i = 1; i < carStrings.Length; i++) {
             string[] stringArgs = carStrings[i].Split(new char[]{','});
-            TRGame.Log(stringArgs[5]);
-            if (stringArgs.Length >= 5 && stringArgs[5].Trim()=="y") {
+            if (stringArgs.Length > 5 && stringArgs[5].Trim()=="y") {
+                TRGame.Log(stringArgs[5]);
                 TRGame.Log("add");
                 tmpList.Add(int.Parse(stringArgs[0]));
             }
@@ -158,11 +159,11 @@ public class TRJobInfo
       string[] carStrings = carsFile.text.Split(new char[]{'\n'});
       for (int i = 1; i < carStrings.Length; i++) {
         string[] stringArgs = carStrings[i].Split(new char[]{','});
-        if (int.Parse(stringArgs[0])==carID) {
+        if (stringArgs.Length > 4 && int.Parse(stringArgs[0])==carID) {
           name = stringArgs[1];
           type = stringArgs[2];
           imgName = stringArgs[3];
-          valueModifier = float.Parse(stringArgs[4]);
+          valueModifier = float.Parse(stringArgs[4], CultureInfo.InvariantCulture);
         }
       }
       

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 // Handles Singular Cities
 // -----------
@@ -33,7 +34,7 @@ public class TRCity
         sceneryID = int.Parse(args[3]);
         stationID = int.Parse(args[4]);
         
-        cityDot = new TRCityDot(name,new Vector2(float.Parse(args[5])-TRUtils.mapCordDiff(),float.Parse(args[6])*-1+TRUtils.mapCordDiff()), new Vector2(float.Parse(args[7])-TRUtils.mapCordDiff(),float.Parse(args[8])*-1+TRUtils.mapCordDiff()));
+        cityDot = new TRCityDot(name,new Vector2(float.Parse(args[5], CultureInfo.InvariantCulture)-TRUtils.mapCordDiff(),float.Parse(args[6], CultureInfo.InvariantCulture)*-1+TRUtils.mapCordDiff()), new Vector2(float.Parse(args[7], CultureInfo.InvariantCulture)-TRUtils.mapCordDiff(),float.Parse(args[8], CultureInfo.InvariantCulture)*-1+TRUtils.mapCordDiff()));
     }
     public int contractAddition() {
       if (TRUtils.contractSeed() < NBUtils.ToUnixTimespan(lastContact)) {
@@ -118,7 +119,7 @@ public class TRCity
                 saveString += ";";
             }
             first = false;
-            saveString += carInfo.ToString();
+            saveString += carInfo.ToBlock();
         }
         return saveString;
     }
