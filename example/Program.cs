@@ -47,14 +47,11 @@ static class Program
         return 0;
     }
 
-    // the command's numbers from w[1] on, false when there are too few or one is not a number
-    static bool Nums(string[] w, float[] n)
+    // the command's word i as a number; false when it is missing or not a number
+    static bool Num(string[] w, int i, out float v)
     {
-        for (int i = 0; i < n.Length; i++)
-        {
-            if (i + 1 >= w.Length || !float.TryParse(w[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i])) return false;
-        }
-        return true;
+        v = 0;
+        return i < w.Length && float.TryParse(w[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v);
     }
 
     // screen points (origin at the centre) to Unity's pixels (origin bottom left)
@@ -82,7 +79,7 @@ static class Program
                 return true;
             case "tap":
                 Vector2 p;
-                if (w.Length == 3 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out p.x) && float.TryParse(w[2], NumberStyles.Float, CultureInfo.InvariantCulture, out p.y)) { }
+                if (w.Length == 3 && Num(w, 1, out p.x) && Num(w, 2, out p.y)) { }
                 else if (!FScreenDump.Find(rest, out p))
                 {
                     Console.WriteLine("nothing named " + rest + " on screen");
@@ -93,13 +90,12 @@ static class Program
                 Touch(p.x, p.y, TouchPhase.Ended);
                 return true;
             case "drag":
-                float[] d = new float[4];
-                if (!Nums(w, d))
+                float x1, y1, x2, y2;
+                if (!Num(w, 1, out x1) || !Num(w, 2, out y1) || !Num(w, 3, out x2) || !Num(w, 4, out y2))
                 {
                     Console.WriteLine("drag takes X1 Y1 X2 Y2");
                     return true;
                 }
-                float x1 = d[0], y1 = d[1], x2 = d[2], y2 = d[3];
                 Touch(x1, y1, TouchPhase.Began);
                 for (int i = 1; i <= 5; i++) Touch(x1 + (x2 - x1) * i / 5, y1 + (y2 - y1) * i / 5, TouchPhase.Moved);
                 Touch(x2, y2, TouchPhase.Ended);
@@ -114,14 +110,14 @@ static class Program
                 UnityPlayer.Type(rest.Replace("\\n", "\n").Replace("\\b", "\b"));
                 return true;
             case "wait":
-                float[] s = new float[1];
-                if (!Nums(w, s))
+                float seconds;
+                if (!Num(w, 1, out seconds))
                 {
                     Console.WriteLine("wait takes SECONDS");
                     return true;
                 }
                 Stopwatch clock = Stopwatch.StartNew();
-                int frames = (int)(s[0] * 60);
+                int frames = (int)(seconds * 60);
                 for (int i = 1; i < frames && !UnityPlayer.quitRequested; i++)
                 {
                     UnityPlayer.Frame();

@@ -128,12 +128,12 @@ public class TREvents
 
     // Gets the current event story, and populates the city name into it
     public static string CurrentStory() {
-        TREvents.CurrentEvent(); // Set current event from seed
+        TREventInfo ev = TREvents.CurrentEvent(); // Set current event from seed
 
         TRCity curCity = TRCities.cityWithID(TREvents.eventCityId);
 
         TRGame.Log("story with cityID:" + eventCityId);
-        return CurrentEvent().story.Replace("%c", curCity.name);
+        return ev.story.Replace("%c", curCity.name);
     }
 
     // Amount the events has delivered (up to when we reward a crate)
