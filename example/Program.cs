@@ -12,10 +12,10 @@ static class Program
 {
     static int Main(string[] args)
     {
-        string data = "PlayerData";
+        string dataDir = "PlayerData";
         for (int i = 0; i + 1 < args.Length; i++)
         {
-            if (args[i] == "--data") data = args[i + 1];
+            if (args[i] == "--data") dataDir = args[i + 1];
         }
         // --editor runs the game as in the Unity editor, where its cheat keys work, on a desktop (no on-screen keyboard)
         if (Array.IndexOf(args, "--editor") >= 0)
@@ -24,7 +24,7 @@ static class Program
             Application.isEditor = true;
             SystemInfo.deviceType = DeviceType.Desktop;
         }
-        UnityPlayer.Boot(data);
+        UnityPlayer.Boot(dataDir);
         GameObject scene = new GameObject("Futile");
         scene.AddComponent<Futile>();
         scene.AddComponent<TRGame>();

@@ -39,11 +39,11 @@ public class TROptionsMenu : TRMenu
 		AddChild(version);
 	
 	
-		bool isSoundMuted = !NBSoundManager.isMusicMuted;
+		bool musicOn = !NBSoundManager.isMusicMuted;
 
 		
-		TRButton btn = new TRButton(isSoundMuted ? "station_focus_jobs_button" : "station_focus_traininfo_button");
-		btn.AddLabel("silkscreen","Music " + (isSoundMuted ? "on" : "off"), Color.white);
+		TRButton btn = new TRButton(musicOn ? "station_focus_jobs_button" : "station_focus_traininfo_button");
+		btn.AddLabel("silkscreen","Music " + (musicOn ? "on" : "off"), Color.white);
 		btn.label.x -= 2;
 		btn.SignalRelease += HandleMusicBtn;
 		btn.x = -Futile.screen.halfWidth / 2;
@@ -60,11 +60,11 @@ public class TROptionsMenu : TRMenu
 		if(!Social.localUser.authenticated)
 			AddChild(gsync);
 		
-		bool isSFXMuted = !NBSoundManager.isSFXMuted;
+		bool sfxOn = !NBSoundManager.isSFXMuted;
 
 		
-		TRButton sfxBtn = new TRButton(isSFXMuted ? "station_focus_jobs_button" : "station_focus_traininfo_button");
-		sfxBtn.AddLabel("silkscreen","sfx " + (isSFXMuted ? "on" : "off"), Color.white);
+		TRButton sfxBtn = new TRButton(sfxOn ? "station_focus_jobs_button" : "station_focus_traininfo_button");
+		sfxBtn.AddLabel("silkscreen","sfx " + (sfxOn ? "on" : "off"), Color.white);
 		sfxBtn.label.x -= 2;
 		sfxBtn.SignalRelease += HandleSfxBtn;
 		sfxBtn.x = -Futile.screen.halfWidth / 2;
@@ -110,10 +110,10 @@ public class TROptionsMenu : TRMenu
 	{
 		NBSoundManager.isMusicMuted = !NBSoundManager.isMusicMuted;
 		
-		bool isSoundMuted = !NBSoundManager.isMusicMuted;
+		bool musicOn = !NBSoundManager.isMusicMuted;
 		
-		btn.sprite.SetElementByName(isSoundMuted ? "station_focus_jobs_button" : "station_focus_traininfo_button");
-		btn.label.text = "Music " + (isSoundMuted ? "on" : "off");
+		btn.sprite.SetElementByName(musicOn ? "station_focus_jobs_button" : "station_focus_traininfo_button");
+		btn.label.text = "Music " + (musicOn ? "on" : "off");
 		
 		if(NBSoundManager.isMusicMuted)
 		{
@@ -188,10 +188,10 @@ public class TROptionsMenu : TRMenu
 	{
 		NBSoundManager.isSFXMuted = !NBSoundManager.isSFXMuted;
 		
-		bool isSoundMuted = !NBSoundManager.isSFXMuted;
+		bool sfxOn = !NBSoundManager.isSFXMuted;
 		
-		btn.sprite.SetElementByName(isSoundMuted ? "station_focus_jobs_button" : "station_focus_traininfo_button");
-		btn.label.text = "SFX " + (isSoundMuted ? "on" : "off");
+		btn.sprite.SetElementByName(sfxOn ? "station_focus_jobs_button" : "station_focus_traininfo_button");
+		btn.label.text = "SFX " + (sfxOn ? "on" : "off");
 		
 		if(NBSoundManager.isSFXMuted)
 		{

@@ -232,14 +232,14 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
 			_trainContain.AddChild(_train);
 		}
 		
-		FSliceSprite _b = new FSliceSprite ("station_focus_bottom_bg", Futile.screen.width,28f,0f,3f,0f,3f);
-		_b.anchorY = 0;
-		_b.y = -Futile.screen.halfHeight + 13;
-		AddChild(_b);
+		FSliceSprite bottomBg = new FSliceSprite ("station_focus_bottom_bg", Futile.screen.width,28f,0f,3f,0f,3f);
+		bottomBg.anchorY = 0;
+		bottomBg.y = -Futile.screen.halfHeight + 13;
+		AddChild(bottomBg);
 		
 		FSliceSprite cityBg = new FSliceSprite ("station_focus_cityname_bg", 96f, 13f ,0f,12f,0f,12f);
 		cityBg.anchorY = 0;
-		cityBg.y = _b.y + _b.height;
+		cityBg.y = bottomBg.y + bottomBg.height;
 		AddChild(cityBg);
 		
 		statusLabel = new FLabel("silkscreen",string.Empty);
@@ -252,7 +252,7 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
 		
 		jobsBtn = new TRButton("station_focus_jobs_button");
 		jobsBtn.x = -Futile.screen.halfWidth + jobsBtn.width/2 + 4;
-		jobsBtn.y = _b.y + _b.height/2 - 1;
+		jobsBtn.y = bottomBg.y + bottomBg.height/2 - 1;
 		jobsBtn.SignalRelease += HandleAddCars;
 		AddChild(jobsBtn);
 		
@@ -581,7 +581,7 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
 			
 			TRDialog dlg2 = new TRDialog(
 			" \n\n\n"
-			+ "Your " + _trainInfo.brakeStr() + "\n\n"
+			+ "Your " + _trainInfo.breakdownStr() + "\n\n"
 			+ "Repair using " + _trainInfo.repairCostParts().ToString("n0") +
 			" parts or " + _trainInfo.repairCost().ToString("n0") + " Coins.",
 				"Parts (have " + ((info == null)?0:info.count) + "),Coins", true, TRDlgEffect.Breakdown);

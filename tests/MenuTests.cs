@@ -436,10 +436,10 @@ public class MenuTests
         {
             Assert.StartsWith("GIFT SERVER", server.StandardOutput.ReadLine());
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
-            string a = Path.Combine(Path.GetTempPath(), "pt-" + Guid.NewGuid().ToString("N")), b = a + "-friend";
-            Game.RunFresh(GetType(), nameof(FriendStarts), b, null);
-            Game.RunFresh(GetType(), nameof(PlayerGiftsAPart), a, File.ReadAllText(Path.Combine(b, "code")));
-            Game.RunFresh(GetType(), nameof(FriendStarts), b, File.ReadAllText(Path.Combine(a, "code")));
+            string playerDir = Path.Combine(Path.GetTempPath(), "pt-" + Guid.NewGuid().ToString("N")), friendDir = playerDir + "-friend";
+            Game.RunFresh(GetType(), nameof(FriendStarts), friendDir, null);
+            Game.RunFresh(GetType(), nameof(PlayerGiftsAPart), playerDir, File.ReadAllText(Path.Combine(friendDir, "code")));
+            Game.RunFresh(GetType(), nameof(FriendStarts), friendDir, File.ReadAllText(Path.Combine(playerDir, "code")));
         }
         finally
         {

@@ -639,7 +639,7 @@ public class TRGame
                 }
                 else if (Input.GetKeyDown(KeyCode.S))
                 {
-                    Application.CaptureScreenshot("screenshots/" + Futile.screen.pixelWidth + "x" + Futile.screen.pixelHeight + "_" + NBUtils.ToUnixTimespan(DateTime.Now) + ".png");
+                    Application.CaptureScreenshot("screenshots/" + Futile.screen.pixelWidth + "x" + Futile.screen.pixelHeight + "_" + NBUtils.ToUnixTimestamp(DateTime.Now) + ".png");
 
                 }
             }
@@ -706,8 +706,8 @@ public class TRGame
             }
         }
 
-        DateTime unixBegin = new DateTime(2013, 1, 1);
-        float s = (float)DateTime.UtcNow.Subtract(unixBegin).TotalSeconds;
+        DateTime epoch = new DateTime(2013, 1, 1);
+        float s = (float)DateTime.UtcNow.Subtract(epoch).TotalSeconds;
         Log("secs since 2013:" + s);
         PlayerPrefs.SetFloat("time", s);
 
@@ -766,8 +766,8 @@ public class TRGame
         if (PlayerPrefs.HasKey("time"))
         {
             float secs = PlayerPrefs.GetFloat("time");
-            DateTime unixBegin = new DateTime(2013, 1, 1);
-            float s = (float)DateTime.UtcNow.Subtract(unixBegin).TotalSeconds;
+            DateTime epoch = new DateTime(2013, 1, 1);
+            float s = (float)DateTime.UtcNow.Subtract(epoch).TotalSeconds;
 
             Log("left:" + secs);
             Log("now:" + s);

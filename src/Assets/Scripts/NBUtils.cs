@@ -66,7 +66,7 @@ public static class NBUtils
         return s + "s";
     }
 
-    public static double ToUnixTimespan(DateTime d)
+    public static double ToUnixTimestamp(DateTime d)
     {
         return (d.ToUniversalTime() - _epoch).TotalSeconds;
     }
@@ -76,7 +76,7 @@ public static class NBUtils
         return _epoch.AddSeconds(t).ToLocalTime();
     }
 
-    public static Vector2 globalPostion(FNode n)
+    public static Vector2 globalPosition(FNode n)
     {
         return n.LocalToGlobal(Vector2.zero);
     }

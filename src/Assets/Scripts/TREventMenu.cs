@@ -30,23 +30,23 @@ public class TREventMenu : TRMenu {
 		if(words.Length <= 1) {
 			storyLbl.text = story;
 		} else {
-			FLabel temp = new FLabel("silkscreen",string.Empty);
+			FLabel wrapLbl = new FLabel("silkscreen",string.Empty);
 			
 			for(int i = 0; i < words.Length; i++) {
 				string thisWord = words[i];
 				if(i == 0) {
-					temp.text = thisWord;
+					wrapLbl.text = thisWord;
 				} else {
-					string tempSave = temp.text;
-					temp.text = temp.text + " " + thisWord;
-					temp.CreateTextQuads();
-					if(temp.textRect.width*storyLbl.scale > 1.5*Futile.screen.halfWidth) {
-						temp.text = tempSave + "\n" + thisWord;
+					string prevText = wrapLbl.text;
+					wrapLbl.text = wrapLbl.text + " " + thisWord;
+					wrapLbl.CreateTextQuads();
+					if(wrapLbl.textRect.width*storyLbl.scale > 1.5*Futile.screen.halfWidth) {
+						wrapLbl.text = prevText + "\n" + thisWord;
 					}
 				}
 			}
 			
-			storyLbl.text = temp.text;
+			storyLbl.text = wrapLbl.text;
 		}
 		storyLbl.anchorY = 1.0f;
 		storyLbl.y = title.y-14.0f;

@@ -353,43 +353,43 @@ public class TRJobsMapList : TRMenu, FSingleTouchableInterface
 		label.y = 8.5f;
 		listItem.AddChild(label);
 		
-		FLabel rewardLbl = new FLabel("silkscreen", TRCities.cityWithID(job.endCityID).name);
-		rewardLbl.color = (trainInfo != null && TRTracks.cityOnRRTrack(job.endCityID, trainInfo.trainID)) ? trainInfo.trainColor : Color.white; 
-		rewardLbl.anchorX = 0;
-		rewardLbl.anchorY = 0;
-		rewardLbl.x = label.x;
-		rewardLbl.y = label.y - 12.5f;
-		listItem.AddChild(rewardLbl);
+		FLabel cityLbl = new FLabel("silkscreen", TRCities.cityWithID(job.endCityID).name);
+		cityLbl.color = (trainInfo != null && TRTracks.cityOnRRTrack(job.endCityID, trainInfo.trainID)) ? trainInfo.trainColor : Color.white; 
+		cityLbl.anchorX = 0;
+		cityLbl.anchorY = 0;
+		cityLbl.x = label.x;
+		cityLbl.y = label.y - 12.5f;
+		listItem.AddChild(cityLbl);
 		
 		
 		FSprite coinSprite = new FSprite(job.jobType == TRJobType.VIP ? "bux_single" : "coin");
 		coinSprite.anchorX = 0;
 		coinSprite.anchorY = 0.5f;
-		coinSprite.y = rewardLbl.y - 12 + coinSprite.height + (job.jobType == TRJobType.VIP ? 2: 0);
-		coinSprite.x = rewardLbl.x+12; //compensate for half as wide coin
+		coinSprite.y = cityLbl.y - 12 + coinSprite.height + (job.jobType == TRJobType.VIP ? 2: 0);
+		coinSprite.x = cityLbl.x+12; //compensate for half as wide coin
 		listItem.AddChild(coinSprite);
 		
 		//cheap hack, make stacks of coins or bux to show bonus
 		for(int i=0; i<job.valueModifier-1; i++){
-			FSprite coinSprite2 = new FSprite(job.jobType == TRJobType.VIP ? "bux_single" : "coin");
-			coinSprite2.SetAnchor(coinSprite.anchorX, coinSprite.anchorY);
-			coinSprite2.SetPosition(coinSprite.x - (i+1)*3, coinSprite.y);
-			listItem.AddChild(coinSprite2);
+			FSprite stackCoin = new FSprite(job.jobType == TRJobType.VIP ? "bux_single" : "coin");
+			stackCoin.SetAnchor(coinSprite.anchorX, coinSprite.anchorY);
+			stackCoin.SetPosition(coinSprite.x - (i+1)*3, coinSprite.y);
+			listItem.AddChild(stackCoin);
 		}
 		
-		FLabel rewardLbl2 = new FLabel("silkscreen", TRUtils.jobReward(job).ToString("N0"));
+		FLabel rewardLbl = new FLabel("silkscreen", TRUtils.jobReward(job).ToString("N0"));
 		if(job.jobType == TRJobType.VIP){
-			rewardLbl2.color = Color.green;
+			rewardLbl.color = Color.green;
 		}
 		if(job.jobType == TRJobType.Crate || job.jobType == TRJobType.SpecialCrate){ //hide coins and cost for crates
-			rewardLbl2.isVisible = false;
+			rewardLbl.isVisible = false;
 			coinSprite.isVisible = false;
 		}
-		rewardLbl2.anchorX = 0;
-		rewardLbl2.anchorY = 0;
-		rewardLbl2.x = coinSprite.x + coinSprite.width;
-		rewardLbl2.y = rewardLbl.y - 8;
-		listItem.AddChild(rewardLbl2);
+		rewardLbl.anchorX = 0;
+		rewardLbl.anchorY = 0;
+		rewardLbl.x = coinSprite.x + coinSprite.width;
+		rewardLbl.y = cityLbl.y - 8;
+		listItem.AddChild(rewardLbl);
 		
 		if(jobLayover(job)){
 			_layoverSprite = new FSprite("layover");
@@ -408,9 +408,9 @@ public class TRJobsMapList : TRMenu, FSingleTouchableInterface
 		TRGame.Log("UpdatingListFromMapChange()");
 		for(var i=0; i<list.itemCount(); i++){
 			TRListItem listItem = list.itemAtIndex(i);
-			TRJobInfo addedJob = (TRJobInfo)listItem.itemObj;
-			FLabel text = (FLabel)listItem.GetChildAt(4);
-			text.color = (trainInfo != null && TRTracks.cityOnRRTrack(addedJob.endCityID, trainInfo.trainID)) ? trainInfo.trainColor : Color.white;
+			TRJobInfo job = (TRJobInfo)listItem.itemObj;
+			FLabel cityLbl = (FLabel)listItem.GetChildAt(4);
+			cityLbl.color = (trainInfo != null && TRTracks.cityOnRRTrack(job.endCityID, trainInfo.trainID)) ? trainInfo.trainColor : Color.white;
 		}
 	}
 	
@@ -509,7 +509,7 @@ public class TRJobsMapList : TRMenu, FSingleTouchableInterface
 	
 	void Depart(){
 		_map.HandleDepart(null);
-		TRGame.instance.gameHud.closeButton(null);
+		TRGame.instance.gameHud.HandleCloseButton(null);
 		TRGame.viewTrain(trainInfo,false);
 	}
 	

@@ -57,7 +57,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 		_miniMode = args.ContainsKey("miniMode");
 
 		if(args.ContainsKey("jobsList")){
-			_mjlist = (TRJobsMapList)args["jobsList"];
+			_jobsList = (TRJobsMapList)args["jobsList"];
 		}
 
 		if(args.ContainsKey("yOffset")){
@@ -222,21 +222,21 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 			TRGame.Log("departing");
 			_departHudContain = new FContainer();
 			
-			FSliceSprite topBg = new FSliceSprite("station_focus_bottom_bg",Futile.screen.width,24,0,3,0,3);
-			topBg.anchorY = 0;
-			topBg.y = -Futile.screen.halfHeight+13;
-			_departHudContain.AddChild(topBg);
+			FSliceSprite bottomBar = new FSliceSprite("station_focus_bottom_bg",Futile.screen.width,24,0,3,0,3);
+			bottomBar.anchorY = 0;
+			bottomBar.y = -Futile.screen.halfHeight+13;
+			_departHudContain.AddChild(bottomBar);
 			
 			TRButton depart = new TRButton("depart_button");
 			depart.x = Futile.screen.halfWidth-depart.width/2-6;
-			depart.y = topBg.y+topBg.height*.5f-1;
+			depart.y = bottomBar.y+bottomBar.height*.5f-1;
 			depart.SignalRelease += HandleDepart;
 			
 			_departHudContain.AddChild(depart);
 
 			_statusLbl = new FLabel("silkscreen",String.Empty);
 			_departHudContain.AddChild(_statusLbl);
-			_statusLbl.y = topBg.y+topBg.height/2-1;
+			_statusLbl.y = bottomBar.y+bottomBar.height/2-1;
 			_statusLbl.anchorX = 0;
 			_statusLbl.x = -Futile.screen.halfWidth + 6;
 			UpdateStatusLabel();
@@ -281,7 +281,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 
 	}
 
-	public void updateWithJobs(List<TRJobInfo> TRJobsList){
+	public void updateWithJobs(List<TRJobInfo> jobs){
 		Dictionary<int,bool> jobCities = new Dictionary<int, bool>();
 		if(_departMode){
 			foreach(TRJobInfo job in _departTrain.jobs){
@@ -304,7 +304,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 	void ScreenShot2(){
 		TRGame.Log("ScreenShot2()");
 
-		ssstep = 0;
+		_screenShotStep = 0;
 
 		int w = 2048;
 		int h = 1024;
@@ -331,7 +331,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 
 	}
 
-	int ssstep;
+	int _screenShotStep;
 	void ScreenShot(){
 		TRGame.Log("ScreenShot()");
 
@@ -345,7 +345,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 
 		Futile.atlasManager.GetAtlasWithName("Atlases/game").texture.filterMode = FilterMode.Trilinear;
 
-		ssstep = 1;
+		_screenShotStep = 1;
 	}
 
 	public void scaleMap(float newScale){
@@ -410,11 +410,11 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 		}
 	}
 
-	private TRJobsMapList _mjlist;
+	private TRJobsMapList _jobsList;
 	public void UpdateStatusLabel ()
 	{
-		if(_mjlist!= null){
-			_mjlist.UpdateStatusLabel();
+		if(_jobsList!= null){
+			_jobsList.UpdateStatusLabel();
 			return;
 		}
 
@@ -503,10 +503,10 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 					}
 				}
 
-				if(_mjlist != null && !TRTutorial.ItemComplete(TRTutorialStep.Step41)){
+				if(_jobsList != null && !TRTutorial.ItemComplete(TRTutorialStep.Step41)){
 					TRTutorial.Complete(TRTutorialStep.Step40);
 					
-					TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step41,FSpriteExtension.GlobalRect(_mjlist.departBtn.sprite)));
+					TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step41,FSpriteExtension.GlobalRect(_jobsList.departBtn.sprite)));
 				}
 
 			}else{
@@ -793,10 +793,10 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 
 
 
-	public TRTrackLine trackPieceForTrackID(int trackID){
-		foreach(TRTrackLine tPiece in mapTracks){
-			if(tPiece.track.trackID == trackID){
-				return tPiece;
+	public TRTrackLine trackLineForTrackID(int trackID){
+		foreach(TRTrackLine line in mapTracks){
+			if(line.track.trackID == trackID){
+				return line;
 			}
 		}
 		return null;
@@ -904,7 +904,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 						
 						
 						Dictionary<string,int> regions = new Dictionary<string, int>();
-						foreach(TRCity c in TRCities.visableCities){
+						foreach(TRCity c in TRCities.visibleCities){
 							if(c.unlocked){
 								if(regions.ContainsKey(c.region)){
 									regions[c.region]++;
@@ -1024,7 +1024,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 		_trackContain.RemoveAllChildren();
 		_cityContain.RemoveAllChildren();
 		_trainContain.RemoveAllChildren();
-		_mjlist = null;
+		_jobsList = null;
 		
 		Futile.instance.SignalUpdate -= HandleUpdate;
 		
@@ -1034,11 +1034,11 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 
 	public void HandleUpdate(){
 
-		if(ssstep > 0){
-			if(ssstep == 2){
+		if(_screenShotStep > 0){
+			if(_screenShotStep == 2){
 				ScreenShot2();
-			}else if(ssstep == 1){
-				ssstep++;
+			}else if(_screenShotStep == 1){
+				_screenShotStep++;
 			}
 
 			return;
@@ -1076,8 +1076,8 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 	void HandleZoomMap(TRButton btn)
 	{
 
-		Vector2 ontop = centeredOn();
-		TRGame.Log("old center: "+ontop.ToString());
+		Vector2 oldCenter = centeredOn();
+		TRGame.Log("old center: "+oldCenter.ToString());
 
 		if(_currentZoom == _zoomScales[0]){
 			scaleMap(_zoomScales[1]);
@@ -1087,7 +1087,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 			scaleMap(_zoomScales[0]);
 		}
 
-		scrollTo(ontop);
+		scrollTo(oldCenter);
 
 
 		TRGame.Log("new center: "+centeredOn().ToString());

@@ -169,7 +169,7 @@ public class TRTrip
     // times are kept to the millisecond, so they read back as they were written
     public static string Stamp(DateTime d)
     {
-        return Math.Round(NBUtils.ToUnixTimespan(d) * 1000).ToString("0", CultureInfo.InvariantCulture);
+        return Math.Round(NBUtils.ToUnixTimestamp(d) * 1000).ToString("0", CultureInfo.InvariantCulture);
     }
 
     public static DateTime FromStamp(string s)
@@ -306,7 +306,7 @@ public class TRTrainInfo
 
     public bool isBroken() { return lastRepair >= milesBetweenRepairs; }
     public void breakTrain() { lastRepair = milesBetweenRepairs; }
-    public string brakeStr() { return _breakdowns[(trainID + numTrips) % _breakdowns.Length]; }
+    public string breakdownStr() { return _breakdowns[(trainID + numTrips) % _breakdowns.Length]; }
     public int repairCost() { return TREngineInfo.engineCost(engineInfo.engineID) * 50; }
     public int repairCostParts() { return 1; }
 

@@ -167,17 +167,17 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
 		float barTopY = -Futile.screen.halfHeight + 13;
 
-        FSliceSprite bg = new FSliceSprite("station_focus_bottom_bg", Futile.screen.width, 28, 0, 3, 0, 3);
+        FSliceSprite bottomBar = new FSliceSprite("station_focus_bottom_bg", Futile.screen.width, 28, 0, 3, 0, 3);
 
-        bg.anchorY = 0;
+        bottomBar.anchorY = 0;
 
-		bg.y = barTopY;
+		bottomBar.y = barTopY;
 
-		AddChild(bg);
+		AddChild(bottomBar);
 
         FSprite cityDot = new FSprite("citydot");
 
-		cityDot.y = bg.y + bg.height - 10.5f;
+		cityDot.y = bottomBar.y + bottomBar.height - 10.5f;
 
 		cityDot.x = -Futile.screen.halfWidth + cityDot.width + 1;
 
@@ -205,7 +205,7 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
 		_timeLeft.anchorX = 0;
 
-        _timeLeft.y = bg.y + 7;
+        _timeLeft.y = bottomBar.y + 7;
 
 		_timeLeft.x = -Futile.screen.halfWidth + 3;
 
@@ -237,7 +237,7 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
         _progressBar.x = -Futile.screen.halfWidth / 4;
 
-        _progressBar.y = bg.y + 7;
+        _progressBar.y = bottomBar.y + 7;
 
         FSliceSprite progBg = new FSliceSprite("progbar_bg", _progressWidth + 2, 8, 0, 2, 0, 2);
 
@@ -603,12 +603,12 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
 			}
 
-            bool ss = false;
+            bool showingInfo = false;
             foreach (TRCar car in _train.cars) {
-                ss = car.showingInfo;
+                showingInfo = car.showingInfo;
             }
 
-            if (ss) {
+            if (showingInfo) {
 
                 NBSoundManager.PlaySound("horn_" + _trainInfo.engineInfo.chugSound);
 

@@ -6,7 +6,7 @@ using UnityEngine;
 public static class TRUtils
 {
     // half the size of Images/mapbig: data files give map pixels from its top left
-    public static float mapCordDiff()
+    public static float mapCoordDiff()
     {
         return 800f;
     }
@@ -14,7 +14,7 @@ public static class TRUtils
     // the jobs on offer change every half hour
     public static double contractSeed()
     {
-        double now = NBUtils.ToUnixTimespan(DateTime.Now);
+        double now = NBUtils.ToUnixTimestamp(DateTime.Now);
         return now - now % 1800;
     }
 
@@ -81,7 +81,7 @@ public static class TRUtils
     // a city the player sees on the map: the station drops the jobs to those not yet unlocked
     static int randomDestination(TRCity from, System.Random rand)
     {
-        List<TRCity> cities = TRCities.visableCities;
+        List<TRCity> cities = TRCities.visibleCities;
         int total = 0;
         foreach (TRCity c in cities)
         {

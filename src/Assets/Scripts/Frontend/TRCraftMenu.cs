@@ -47,7 +47,7 @@ public class TRCraftMenu : TRMenu
     {
         int parts = 0, yard = 0;
         foreach (TRPartsInfo p in TRParts.parts) parts += p.count;
-        foreach (TRYardInfo y in TRYard.items) yard += y.count;
+        foreach (TRYardInfo item in TRYard.items) yard += item.count;
         _cratesBtn.label.text = "Crates " + TRCrates.totalCrateCount();
         _partsBtn.label.text = "Parts " + parts;
         _yardBtn.label.text = "Yard " + yard;

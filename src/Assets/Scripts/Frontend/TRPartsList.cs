@@ -360,15 +360,15 @@ public class TRPartsList : TRMenu
 			return;
 		}
 		
-		TRListItem liest = (TRListItem)btn.data;
-		TRPartsInfo pars = (TRPartsInfo)liest.itemObj;
-		TREngineInfo eInfo = new TREngineInfo(pars.engineId,"E");
-		if (pars.count <= 0)
+		TRListItem item = (TRListItem)btn.data;
+		TRPartsInfo part = (TRPartsInfo)item.itemObj;
+		TREngineInfo eInfo = new TREngineInfo(part.engineId,"E");
+		if (part.count <= 0)
 			return;
 		
 		TRDialog _dlg = new TRDialog("Gift one " + eInfo.name + " part to a friend at a cost of " + 
-			TRParts.craftCostForEngineID(pars.engineId) + " bux?","Cancel,Gift",false);
-		_dlg.data = pars;
+			TRParts.craftCostForEngineID(part.engineId) + " bux?","Cancel,Gift",false);
+		_dlg.data = part;
 		_dlg.SignalSelection += HandleGiftDialog;
 		TRDialogQueue.addDialog(_dlg);
 	}
@@ -421,9 +421,9 @@ public class TRPartsList : TRMenu
 			return;
 		}
 		
-		TRListItem liest = (TRListItem)btn.data;
-		TRPartsInfo pars = (TRPartsInfo)liest.itemObj;
-		TREngineInfo eInfo = new TREngineInfo(pars.engineId,"E");
+		TRListItem item = (TRListItem)btn.data;
+		TRPartsInfo part = (TRPartsInfo)item.itemObj;
+		TREngineInfo eInfo = new TREngineInfo(part.engineId,"E");
 		string speedStr = ((int)(eInfo.speed * 500)).ToString() + " MPH";
 		TRDialog dlg = new TRDialog(eInfo.name + "\n\n" +
 			"Speed: " + speedStr + "\n" +

@@ -25,32 +25,32 @@ public class TRStatsGraph : FContainer
 		y = -Futile.screen.halfHeight + bg.height/2;
 		
 		
-		FDrawingSprite sprite = new FDrawingSprite (@"Images/line1");
-		sprite.SetLineColor(new Color(0.14901961f,0.53333336f,1));
+		FDrawingSprite revenueLine = new FDrawingSprite (@"Images/line1");
+		revenueLine.SetLineColor(new Color(0.14901961f,0.53333336f,1));
 		
 		float maxRevenue = 1000;
 		
-		FDrawingSprite sprite2 = new FDrawingSprite (@"Images/line1");
-		sprite2.SetLineColor(new Color(0.6392157f, 0.96862745f, 0));
+		FDrawingSprite milesLine = new FDrawingSprite (@"Images/line1");
+		milesLine.SetLineColor(new Color(0.6392157f, 0.96862745f, 0));
 		
 		float maxMiles = 200;
 		
-		FDrawingSprite sprite3 = new FDrawingSprite (@"Images/line1");
-		sprite3.SetLineColor(new Color(1,0,0.5764706f));
+		FDrawingSprite carsLine = new FDrawingSprite (@"Images/line1");
+		carsLine.SetLineColor(new Color(1,0,0.5764706f));
 		
 		float maxCars = 200;
 		
-		sprite.SetLineThickness (1f);
-		sprite.SetLineCapStyle (FTDrawingCapStyle.NONE);
-		sprite.SetLineJointStyle (FTDrawingJointStyle.BEVEL);
+		revenueLine.SetLineThickness (1f);
+		revenueLine.SetLineCapStyle (FTDrawingCapStyle.NONE);
+		revenueLine.SetLineJointStyle (FTDrawingJointStyle.BEVEL);
 		
-		sprite2.SetLineThickness (1f);
-		sprite2.SetLineCapStyle (FTDrawingCapStyle.NONE);
-		sprite2.SetLineJointStyle (FTDrawingJointStyle.BEVEL);
+		milesLine.SetLineThickness (1f);
+		milesLine.SetLineCapStyle (FTDrawingCapStyle.NONE);
+		milesLine.SetLineJointStyle (FTDrawingJointStyle.BEVEL);
 		
-		sprite3.SetLineThickness (1f);
-		sprite3.SetLineCapStyle (FTDrawingCapStyle.NONE);
-		sprite3.SetLineJointStyle (FTDrawingJointStyle.BEVEL);
+		carsLine.SetLineThickness (1f);
+		carsLine.SetLineCapStyle (FTDrawingCapStyle.NONE);
+		carsLine.SetLineJointStyle (FTDrawingJointStyle.BEVEL);
 		
 		foreach (TRDailyStat stat in stats) {
 			if (stat.revenue > maxRevenue)
@@ -68,28 +68,28 @@ public class TRStatsGraph : FContainer
 		for (int i=0;i<stats.Count;i++) {
 			TRGame.Log("draw Item");
 			if (i==0) {
-				sprite.MoveTo(i * gPoint,stats[0].revenue * revScale);
-				sprite2.MoveTo(i * gPoint,stats[0].miles * milesScale);
-				sprite3.MoveTo(i * gPoint,stats[0].cars * carsScale);
+				revenueLine.MoveTo(i * gPoint,stats[0].revenue * revScale);
+				milesLine.MoveTo(i * gPoint,stats[0].miles * milesScale);
+				carsLine.MoveTo(i * gPoint,stats[0].cars * carsScale);
 				
 				if (stats.Count == 1) {
-					sprite.LineTo(i*gPoint + 1, stats[0].revenue * revScale);
-					sprite2.LineTo(i*gPoint + 1, stats[0].miles * milesScale);
-					sprite3.LineTo(i*gPoint + 1, stats[0].cars * carsScale);
+					revenueLine.LineTo(i*gPoint + 1, stats[0].revenue * revScale);
+					milesLine.LineTo(i*gPoint + 1, stats[0].miles * milesScale);
+					carsLine.LineTo(i*gPoint + 1, stats[0].cars * carsScale);
 				}
 			} else {
-				sprite.LineTo(i*gPoint,stats[i].revenue * revScale);
-				sprite2.LineTo(i*gPoint,stats[i].miles * milesScale);
-				sprite3.LineTo(i*gPoint,stats[i].cars * carsScale);
+				revenueLine.LineTo(i*gPoint,stats[i].revenue * revScale);
+				milesLine.LineTo(i*gPoint,stats[i].miles * milesScale);
+				carsLine.LineTo(i*gPoint,stats[i].cars * carsScale);
 			}
 		}
 	
-		sprite.Flush();
-		sprite2.Flush();
-		sprite3.Flush();
+		revenueLine.Flush();
+		milesLine.Flush();
+		carsLine.Flush();
 	
-		AddChild(sprite);
-		AddChild(sprite2);
-		AddChild(sprite3);
+		AddChild(revenueLine);
+		AddChild(milesLine);
+		AddChild(carsLine);
 	}
 }

@@ -63,11 +63,11 @@ public class TRCar : FContainer
             
             // E V E N T --------------
             string costume = null;
-            TREventInfo event_ = TREvents.CurrentEvent();
-            if (carInfo.carID == event_.jobcar &&
-                ((event_.jobsIn && carInfo.endCityID==TREvents.eventCityId)||
-                (!event_.jobsIn && carInfo.startCityID==TREvents.eventCityId))) {
-                    costume = event_.costume;
+            TREventInfo currentEvent = TREvents.CurrentEvent();
+            if (carInfo.carID == currentEvent.jobcar &&
+                ((currentEvent.jobsIn && carInfo.endCityID==TREvents.eventCityId)||
+                (!currentEvent.jobsIn && carInfo.startCityID==TREvents.eventCityId))) {
+                    costume = currentEvent.costume;
             }
             else {
                 // RANDOM NON EVENT CHARACTER

@@ -128,7 +128,7 @@ public class TRJobInfo
     public static int[] activeCars;
     public static int RandomCar(System.Random rand) {
       if (activeCars == null) {
-        List<int> tmpList = new List<int>();
+        List<int> activeCarIDs = new List<int>();
         // Read in all the cars and make list of active ones...
         TextAsset carsFile = (TextAsset)Resources.Load("Text/cars");
         string[] carStrings = carsFile.text.Split(new char[]{'\n'});
@@ -137,12 +137,12 @@ public class TRJobInfo
             if (stringArgs.Length > 5 && stringArgs[5].Trim()=="y") {
                 TRGame.Log(stringArgs[5]);
                 TRGame.Log("add");
-                tmpList.Add(int.Parse(stringArgs[0]));
+                activeCarIDs.Add(int.Parse(stringArgs[0]));
             }
             
         }
-        TRGame.Log(tmpList.Count);
-        activeCars = tmpList.ToArray();
+        TRGame.Log(activeCarIDs.Count);
+        activeCars = activeCarIDs.ToArray();
       }
       TRGame.Log(activeCars.Length);
       return activeCars[rand.Next()%activeCars.Length];
@@ -200,7 +200,7 @@ public class TRJobInfo
         string str =
             "{"+
             "\"id\":"+carID+",\"start\":"+startCityID+",\"end\":"+endCityID+
-            ",\"startTime\":"+NBUtils.ToUnixTimespan(startTime)+
+            ",\"startTime\":"+NBUtils.ToUnixTimestamp(startTime)+
             ",\"pSeed\":"+passSeed+",\"cars\":"+numCars+",\"t\":"+(int)jobType+
             "}";
         return str;

@@ -26,7 +26,7 @@ public class TRCities
     }
     
     // This should be a list of the visable cities
-    public static List<TRCity> visableCities {
+    public static List<TRCity> visibleCities {
         get {
             List<TRCity> list = new List<TRCity>();
             foreach (TRCity city in instance._cities) {

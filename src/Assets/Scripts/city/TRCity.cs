@@ -34,10 +34,10 @@ public class TRCity
         sceneryID = int.Parse(args[3]);
         stationID = int.Parse(args[4]);
         
-        cityDot = new TRCityDot(name,new Vector2(float.Parse(args[5], CultureInfo.InvariantCulture)-TRUtils.mapCordDiff(),float.Parse(args[6], CultureInfo.InvariantCulture)*-1+TRUtils.mapCordDiff()), new Vector2(float.Parse(args[7], CultureInfo.InvariantCulture)-TRUtils.mapCordDiff(),float.Parse(args[8], CultureInfo.InvariantCulture)*-1+TRUtils.mapCordDiff()));
+        cityDot = new TRCityDot(name,new Vector2(float.Parse(args[5], CultureInfo.InvariantCulture)-TRUtils.mapCoordDiff(),float.Parse(args[6], CultureInfo.InvariantCulture)*-1+TRUtils.mapCoordDiff()), new Vector2(float.Parse(args[7], CultureInfo.InvariantCulture)-TRUtils.mapCoordDiff(),float.Parse(args[8], CultureInfo.InvariantCulture)*-1+TRUtils.mapCoordDiff()));
     }
     public int contractAddition() {
-      if (TRUtils.contractSeed() < NBUtils.ToUnixTimespan(lastContact)) {
+      if (TRUtils.contractSeed() < NBUtils.ToUnixTimestamp(lastContact)) {
         return 0;
       }
       return lastContact.Minute;

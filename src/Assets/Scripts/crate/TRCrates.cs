@@ -138,8 +138,8 @@ public class TRCrates {
     
       int count = int.Parse(block.GetBlock("ccount"));
       for (int i = 0; i < count;i++) {
-          string carBlock = block.GetBlock("c"+i);
-          TRCrateInfo cInfo = new TRCrateInfo(carBlock);
+          string crateBlock = block.GetBlock("c"+i);
+          TRCrateInfo cInfo = new TRCrateInfo(crateBlock);
           instance._crates.Add(cInfo);
           if (cInfo.level > 0) {
             instance._numCrates += cInfo.num;

@@ -11,7 +11,7 @@ public class TRTrainInfoMenu : TRMenu
     private TweenChain _cursorBlink;
     private TouchScreenKeyboard _touchKeyboard;
     private string _oldName;
-    private bool _typeing = false;
+    private bool _typing = false;
     private TRYardInfo yInfoE;
     private TRYardInfo yInfoF;
     private TRButton addEngine;
@@ -52,12 +52,12 @@ public class TRTrainInfoMenu : TRMenu
         _cursor.x     = _trainName.textRect.width / 2;
         AddChild(_cursor);
 
-        var _currsorFadeOut = new Tween(this._cursor, 0.3f, new TweenConfig().floatProp("alpha", 0) );
+        var _cursorFadeOut = new Tween(this._cursor, 0.3f, new TweenConfig().floatProp("alpha", 0) );
         var _cursorFadeIn   = new Tween(this._cursor, 0.3f, new TweenConfig().floatProp("alpha", 1) );
         _cursorBlink        = new TweenChain ();
         
         _cursorBlink
-            .append (_currsorFadeOut)
+            .append (_cursorFadeOut)
                 .append(_cursorFadeIn)
             .setOnCompleteHandler (delegate (AbstractTween tween) {
                 _cursorBlink.restart(true);
@@ -374,7 +374,7 @@ public class TRTrainInfoMenu : TRMenu
 
     public void HandleUpdate ()
     {
-        if (_typeing)
+        if (_typing)
         {
             var typed = NBUtils.cleanString(Input.inputString, string.Empty).ToUpper();
             for(int i = 0; i < typed.Length; i++)
@@ -427,7 +427,7 @@ public class TRTrainInfoMenu : TRMenu
 
     private void saveName()
     {
-        _typeing = false;
+        _typing = false;
         if (_trainName.text == string.Empty)
         {
             _trainName.text = _oldName;
@@ -472,7 +472,7 @@ public class TRTrainInfoMenu : TRMenu
                 _touchKeyboard = TouchScreenKeyboard.Open(string.Empty, TouchScreenKeyboardType.ASCIICapable, false);
             }
             
-            _typeing = true;
+            _typing = true;
             TRGame.blockPlaySync = true;
             return;
         }

@@ -24,7 +24,7 @@ public class TRGiftClient : MonoBehaviour
 		float lastCheck = PlayerPrefs.GetFloat("TDLastGiftCheck");
 		DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).ToLocalTime();                 
 		TimeSpan timeSinceStart = System.DateTime.Now - epochStart;
-		float unixameTimestamp = (float)timeSinceStart.TotalSeconds;
+		float unixTimestamp = (float)timeSinceStart.TotalSeconds;
 		
 		if(lastCheck == 0)
 		{
@@ -32,7 +32,7 @@ public class TRGiftClient : MonoBehaviour
 		}
 		else
 		{
-			float time = unixameTimestamp - lastCheck;
+			float time = unixTimestamp - lastCheck;
 			if(time >= _checkFreq)
 				checkForGift();
 		}
@@ -197,9 +197,9 @@ public class TRGiftClient : MonoBehaviour
 	{
 		DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).ToLocalTime();                 
 		TimeSpan timeSinceStart = System.DateTime.Now - epochStart;
-		float unixameTimestamp = (float)timeSinceStart.TotalSeconds;
+		float unixTimestamp = (float)timeSinceStart.TotalSeconds;
 		
-		PlayerPrefs.SetFloat("TDLastGiftCheck", unixameTimestamp);
+		PlayerPrefs.SetFloat("TDLastGiftCheck", unixTimestamp);
 		
 		if(TRPlayer.giftID == null)
 		{
@@ -222,9 +222,9 @@ public class TRGiftClient : MonoBehaviour
 	{
 		DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).ToLocalTime();                 
 		TimeSpan timeSinceStart = System.DateTime.Now - epochStart;
-		float unixameTimestamp = (float)timeSinceStart.TotalSeconds;
+		float unixTimestamp = (float)timeSinceStart.TotalSeconds;
 		
-		PlayerPrefs.SetFloat("TDLastGiftCheck", unixameTimestamp);
+		PlayerPrefs.SetFloat("TDLastGiftCheck", unixTimestamp);
 		
 		int ts1 = RXRandom.Int();
 		int ts2 = RXRandom.Int();

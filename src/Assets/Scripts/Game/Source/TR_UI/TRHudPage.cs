@@ -39,7 +39,7 @@ public class TRHudPage : FContainer
 
         _closeButton = new TRButton("menu_close");
         _closeButton.SetPosition(hw - _closeButton.width / 2 - 2, Futile.screen.halfHeight - _closeButton.height / 2 - 1);
-        _closeButton.SignalRelease += closeButton;
+        _closeButton.SignalRelease += HandleCloseButton;
         _closeButton.isVisible = false;
         AddChild(_closeButton);
 
@@ -85,7 +85,7 @@ public class TRHudPage : FContainer
 
     // Closes what is open (whoever listens), and leads the tutorial from the close button to the menu button.
     // A tap on it closes only at the steps that ask for it: another step's highlight may hold the button too.
-    public void closeButton(TRButton btn)
+    public void HandleCloseButton(TRButton btn)
     {
         TRTutorialStep step = TRTutorial.CurrentStep();
         if (btn != null && TRTutorial.tutorialShowing && step != TRTutorialStep.Step20 && step != TRTutorialStep.Step30) return;

@@ -42,7 +42,7 @@ public class TRListItem : FContainer
 	public Rect GlobalRect()
 	{
 		Rect ret = itemRect;
-		Vector2 p = NBUtils.globalPostion(this);
+		Vector2 p = NBUtils.globalPosition(this);
 		
 		ret.x = p.x - itemRect.width/2;
 		ret.y = p.y - itemRect.height/2;

@@ -15,9 +15,9 @@ public class TRTrackPiece : FContainer
     public TRTrackPiece(string p1, string p2)
     {
         string[] p1parts = p1.Split(new char[]{'.'});
-        this.point1 = new Vector2(float.Parse(p1parts[0]) - TRUtils.mapCordDiff(), float.Parse(p1parts[1]) * -1 + TRUtils.mapCordDiff());
+        this.point1 = new Vector2(float.Parse(p1parts[0]) - TRUtils.mapCoordDiff(), float.Parse(p1parts[1]) * -1 + TRUtils.mapCoordDiff());
         string[] p2parts = p2.Split(new char[]{'.'});
-        this.point2 = new Vector2(float.Parse(p2parts[0]) - TRUtils.mapCordDiff(), float.Parse(p2parts[1]) * -1 + TRUtils.mapCordDiff());
+        this.point2 = new Vector2(float.Parse(p2parts[0]) - TRUtils.mapCoordDiff(), float.Parse(p2parts[1]) * -1 + TRUtils.mapCoordDiff());
 
         float a = point1.x - point2.x;
         float b = point1.y - point2.y;
@@ -288,7 +288,7 @@ public class TRTrack
         TRTrackPiece piece = null;
         float distCount = 0;
 
-        bool orphan = false;
+        bool found = false;
 
         // Count pieces until you've found the right one
         for (int index = step == 1 ? 0 : this.pieces.Count - 1; step == 1 ? index < this.pieces.Count : index >= 0; index += step)
@@ -300,7 +300,7 @@ public class TRTrack
             piece = curPiece;
             if (d <= 0.0)
             {
-                orphan = true;
+                found = true;
                 break;
             }
 
@@ -311,7 +311,7 @@ public class TRTrack
         if (piece != null)
         {
             float ratio = distanceRemaining / piece.dist;
-            if (!orphan) // Not orphan: we've gone through all the piece, and wont' find it
+            if (!found) // Not found: we've gone through all the piece, and wont' find it
                 ratio = 1;
 
             // This tells us which point to start with
@@ -350,7 +350,7 @@ public class TRTrack
         TRTrackPiece piece = null;
         float distCount = 0;
 
-        bool orphan = false;
+        bool found = false;
 
         // Count pieces until you've found the right one
         for (int index = step == 1 ? 0 : this.pieces.Count - 1; step == 1 ? index < this.pieces.Count : index >= 0; index += step)
@@ -362,7 +362,7 @@ public class TRTrack
             piece = curPiece;
             if (d <= 0.0)
             {
-                orphan = true;
+                found = true;
                 break;
             }
 
@@ -373,7 +373,7 @@ public class TRTrack
         if (piece != null)
         {
             float ratio = distanceRemaining / piece.dist;
-            if (!orphan) // Not orphan: we've gone through all the piece, and wont' find it
+            if (!found) // Not found: we've gone through all the piece, and wont' find it
                 ratio = 1;
 
             // This tells us which point to start with
