@@ -215,7 +215,7 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
 		}
         for (int i = 0; i < 10; i++)
         {
-            NBBitizen b = new NBBitizen(RXRandom.Int(), 0, (UnityEngine.Random.Range(0, 42) == 0?(string) NBCostumeTable.instance().randomCostume().name:null));
+            NBBitizen b = new NBBitizen(RXRandom.Int(), 0, (UnityEngine.Random.Range(0, 42) == 0?NBCostumeTable.instance().randomCostume().name:null));
             b.drawBitizen();
             b.x = RXRandom.Range(-Futile.screen.halfWidth, Futile.screen.halfWidth);
             b.y = bY;
@@ -415,9 +415,7 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
 		}
 	}
 	public void UpdateStatusLabel() {
-		string statusString = _city.name;
-		
-		statusLabel.text = statusString;
+		statusLabel.text = _city.name;
 		
 		if (_jobsLbl != null) {
 			_jobsLbl.text = "Jobs (" + _jobs.Count + ")";
@@ -456,7 +454,6 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
         }
 		
 		if (_train != null) {
-			float trainSpeed = 100;
 			float barrier = 32;
 		
 			if (!_isDragging && _dragVel != 0) {

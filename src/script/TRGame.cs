@@ -132,7 +132,7 @@ public class TRGame
         }
         else if (Futile.displayScale >= 6.0f)
         {
-            offsetY = 00;
+            offsetY = 0;
         }
         else if (Futile.displayScale >= 4.0f)
         {

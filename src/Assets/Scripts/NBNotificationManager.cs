@@ -22,7 +22,7 @@ public class NBNotificationManager {
 
 		System.TimeSpan duration = fDate.Subtract(utcNow);
 	
-		long secDelay = (duration.Ticks / 10000000);
+		long secDelay = (duration.Ticks / System.TimeSpan.TicksPerSecond);
 
 		TRGame.Log (("secDelay: " + secDelay));
 

@@ -99,8 +99,6 @@ public class TRCrateList : TRMenu {
 			}
 			TRTutorial.Show(new TRTutorialItem(TRTutorialStep.Step23,_uncrateBtn.sprite.GlobalRect()));
 		}
-		
-		List<TRCrateInfo> crates = TRCrates.crates;
 	}
 	
 	void Reload() {

@@ -134,13 +134,13 @@ public class TREngine: FContainer
                 if (a == 0 && trainId > -1) {
                     // Show actual avatar on engines
                     this.bitizen = new NBBitizen(trainId, 0);
-                    this.bitizen.x = -engImg.width + engineInfo.bitPos.x / 1f;
-                    this.bitizen.y = engineInfo.bitPos.y / 1f;
+                    this.bitizen.x = -engImg.width + engineInfo.bitPos.x;
+                    this.bitizen.y = engineInfo.bitPos.y;
                     this.bitizen.scaleX = -1;
                     AddChild(this.bitizen);
                 }
 
-				engImg.SetAnchor((float)1f, (float)0f);
+				engImg.SetAnchor(1f, 0f);
 
                 engImg.x = -x;
                 if (c == 'e') {
@@ -239,11 +239,11 @@ public class TREngineInfo {
     public static int engineCost(int engineID) {
         TREngineInfo eng = new TREngineInfo(engineID);
 
-        return (int)Mathf.CeilToInt(eng.maxCars + (eng.speed * eng.fuelCapacity));
+        return Mathf.CeilToInt(eng.maxCars + (eng.speed * eng.fuelCapacity));
     }
 	public static int engineSellPrice(int engineID) {
 		TREngineInfo eng = new TREngineInfo(engineID);
-        return (int)Mathf.CeilToInt(eng.maxCars + (eng.speed * eng.fuelCapacity)) * 100;
+        return Mathf.CeilToInt(eng.maxCars + (eng.speed * eng.fuelCapacity)) * 100;
 	}
 
     public static List<TREngineInfo> allEngines() {

@@ -11,7 +11,7 @@ public class TREventMenu : TRMenu {
 		bg.color = Color.black;
 		AddChild(bg);
 		
-		TREventInfo currentEvent = TREvents.CurrentEvent();
+		TREvents.CurrentEvent();
 		
 		FSliceSprite titleBg = new FSliceSprite("title_bar",Futile.screen.width,14.0f,0.0f,1.0f,0.0f,1.0f);
 		titleBg.anchorY = 1.0f;

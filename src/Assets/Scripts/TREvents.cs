@@ -70,17 +70,17 @@ public class TREvents
                     activeCities.Add(TRCities.cities[a]);
             }
 
-            TREventInfo evInfo = TREvents.events[((int)randomGenerator.Next()) % TREvents.events.Count];
+            TREventInfo evInfo = TREvents.events[randomGenerator.Next() % TREvents.events.Count];
 
             // Redraw event city to clear it
             if (eventCityId > 0) {
                 TRCities.cityWithID(eventCityId).Redraw();
             }
-            TREvents.eventCityId = activeCities[((int)randomGenerator.Next()) % activeCities.Count].cityID;
+            TREvents.eventCityId = activeCities[randomGenerator.Next() % activeCities.Count].cityID;
             TRCities.cityWithID(eventCityId).Redraw();
             return evInfo;
         }
-        return TREvents.events[((int)randomGenerator.Next()) % TREvents.events.Count];
+        return TREvents.events[randomGenerator.Next() % TREvents.events.Count];
     }
 
     // Saved data, sets current event (eventCityId) from seed
@@ -95,14 +95,12 @@ public class TREvents
         TRGame.Log("loaded saved eventCityId:" + eventCityId);
     }
     public static string ToDict() {
-        string ret = "{" +
+        return "{" +
             "\"eseed\":" + TREvents.eseed +
             ",\"edel\":" + TREvents._delivered +
             ",\"ecity\":" + TREvents.eventCityId +
             ",\"ecom\":" + TREvents.completed +
             "}";
-
-        return ret;
     }
 
     // Block

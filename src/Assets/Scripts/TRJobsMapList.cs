@@ -304,8 +304,7 @@ public class TRJobsMapList : TRMenu, FSingleTouchableInterface
 		
 		if(trainInfo != null){
 			_map.updateWithJobs(trainInfo.jobs);
-			bool swap = !loaded;
-			listItem.swapBg(swap ? "job_list_item2" : "job_list_item");
+			listItem.swapBg(!loaded ? "job_list_item2" : "job_list_item");
 		}
 		
 		UpdateStatusLabel(); // more cars etc.

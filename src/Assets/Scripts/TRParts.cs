@@ -29,11 +29,10 @@ public class TRPartsInfo {
     }
 
     public string ToDict() {
-        string args = "{" +
+        return "{" +
             "\"eID\":" + this.engineId +
             ",\"c\":" + this.count +
             "}";
-        return args;
     }
 }
 

@@ -23,7 +23,7 @@ public class TRTrackPiece : FContainer
         float b = point1.y - point2.y;
 
         this.dist = (float)Math.Sqrt((a * a) + (b * b));
-        this._angle = Mathf.Atan2(point2.y - point1.y, point2.x - point1.x) * 180 / 3.1415927f;
+        this._angle = Mathf.Atan2(point2.y - point1.y, point2.x - point1.x) * 180 / Mathf.PI;
     }
 
     public void addImg(bool isUnlocked = true, float health = 1)
@@ -286,17 +286,15 @@ public class TRTrack
         float distanceRemaining = distanceTraveled;
 
         TRTrackPiece piece = null;
-        float distCount = 0;
 
         bool found = false;
 
         // Count pieces until you've found the right one
         for (int index = step == 1 ? 0 : this.pieces.Count - 1; step == 1 ? index < this.pieces.Count : index >= 0; index += step)
         {
-            TRTrackPiece curPiece = (TRTrackPiece)this.pieces[index];
+            TRTrackPiece curPiece = this.pieces[index];
 
-            distCount += curPiece.dist;
-            double d = (double)(distanceRemaining - curPiece.dist);
+            double d = distanceRemaining - curPiece.dist;
             piece = curPiece;
             if (d <= 0.0)
             {
@@ -348,17 +346,15 @@ public class TRTrack
         float distanceRemaining = distanceTraveled;
 
         TRTrackPiece piece = null;
-        float distCount = 0;
 
         bool found = false;
 
         // Count pieces until you've found the right one
         for (int index = step == 1 ? 0 : this.pieces.Count - 1; step == 1 ? index < this.pieces.Count : index >= 0; index += step)
         {
-            TRTrackPiece curPiece = (TRTrackPiece)this.pieces[index];
+            TRTrackPiece curPiece = this.pieces[index];
 
-            distCount += curPiece.dist;
-            double d = (double)(distanceRemaining - curPiece.dist);
+            double d = distanceRemaining - curPiece.dist;
             piece = curPiece;
             if (d <= 0.0)
             {

@@ -119,7 +119,7 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
         _train.scale = 0.5f;
 
-        _train.scaleX = _train.scale * (float)_facing;
+        _train.scaleX = _train.scale * _facing;
 
 		_train.x = _facing > 0 ? Futile.screen.halfWidth - 32 : -Futile.screen.halfWidth + 32;
 
@@ -127,7 +127,7 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
 		AddChild(_train);
 
-        _train.engine.preloadSmoke((float)_trainInfo.trainSpeed * 3.0f);
+        _train.engine.preloadSmoke(_trainInfo.trainSpeed * 3.0f);
 
         _flyCoin = new FSprite("coin");
 
@@ -165,13 +165,11 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
         }
 
-		float barTopY = -Futile.screen.halfHeight + 13;
-
         FSliceSprite bottomBar = new FSliceSprite("station_focus_bottom_bg", Futile.screen.width, 28, 0, 3, 0, 3);
 
         bottomBar.anchorY = 0;
 
-		bottomBar.y = barTopY;
+		bottomBar.y = -Futile.screen.halfHeight + 13;
 
 		AddChild(bottomBar);
 
@@ -297,19 +295,19 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 			}
 
             if (_scenery.sceneryID == 11) {
-                flyby.x -= _scenery.midgroundScroll * (float)_flybySpeed * (float)_facing * 2 * Time.deltaTime * 60;
+                flyby.x -= _scenery.midgroundScroll * _flybySpeed * _facing * 2 * Time.deltaTime * 60;
             }
             else {
-                flyby.x -= _scenery.flybyScroll * (float)_flybySpeed * (float)_facing * 10 * Time.deltaTime * 60;
+                flyby.x -= _scenery.flybyScroll * _flybySpeed * _facing * 10 * Time.deltaTime * 60;
             }
 
         }
 
-        _midground.scrollX = (_midground.scrollX + (_scenery.midgroundScroll * (float)_flybySpeed * (float)_facing * 2 * Time.deltaTime * 60)) % _midground.textureRect.width;
+        _midground.scrollX = (_midground.scrollX + (_scenery.midgroundScroll * _flybySpeed * _facing * 2 * Time.deltaTime * 60)) % _midground.textureRect.width;
 
-        _bg.scrollX += (_scenery.bgScroll * (float)_flybySpeed * (float)_facing / 2 * Time.deltaTime * 60);
+        _bg.scrollX += (_scenery.bgScroll * _flybySpeed * _facing / 2 * Time.deltaTime * 60);
 
-        _flyCoin.x -= 15 * (float)_flybySpeed * (float)_facing * Time.deltaTime * 60;
+        _flyCoin.x -= 15 * _flybySpeed * _facing * Time.deltaTime * 60;
 
         _flyCoin.y = _train.y + 50;
 
@@ -345,7 +343,7 @@ public class TRTrainPage : TRPage, FSingleTouchableInterface {
 
         }
 
-        _train.engine.updateSmoke((float)_trainInfo.trainSpeed * 3, 0.5f);
+        _train.engine.updateSmoke(_trainInfo.trainSpeed * 3, 0.5f);
 
         float minSpace = 32;
 

@@ -36,7 +36,7 @@ public class TRTrainsList: TRMenu
 			AddChild(_titleBar);
 			_list.marginTop = _titleBar.height;
 			
-			FLabel lbl = new FLabel("silkscreen", (string)args["title"].ToString());
+			FLabel lbl = new FLabel("silkscreen", args["title"].ToString());
 			lbl.y = Futile.screen.halfHeight - 7f;
 			lbl.color = new Color(69f / 255f, 56f / 255f, 34f / 255f);
 			AddChild(lbl);

@@ -20,7 +20,7 @@ public class TRYardList: TRMenu
 		if (args.ContainsKey("craftMenu"))
 			_craftMenu = (TRCraftMenu)args["craftMenu"];
 		if (args.ContainsKey("typeFilter"))
-			_typeFilter = (TRYardType)((int)args["typeFilter"]);
+			_typeFilter = (TRYardType)args["typeFilter"];
 		if (args.ContainsKey("excludeEngineID"))
 			_excludeEngineID = (int)args["excludeEngineID"];
 		
@@ -48,7 +48,7 @@ public class TRYardList: TRMenu
 			AddChild(_titleBar);
 			_list.marginTop = _titleBar.height;
 			
-			FLabel lbl = new FLabel("silkscreen", (string)args["title"].ToString());
+			FLabel lbl = new FLabel("silkscreen", args["title"].ToString());
 			lbl.y = Futile.screen.halfHeight - 7f;
 			lbl.color = new Color(69f / 255f, 56f / 255f, 34f / 255f);
 			AddChild(lbl);

@@ -157,17 +157,15 @@ public class TRPartsList : TRMenu
 		
 		Dictionary<string,object> data = (Dictionary<string, object>)dlg.data;
 		TREngineInfo engine = (TREngineInfo)data["engine"];
-		TRCraftMode mode = (TRCraftMode)((int)data["mode"]);
+		TRCraftMode mode = (TRCraftMode)data["mode"];
 		
 		TRPartsInfo part = TRParts.partsForEngineID(engine.engineID);
 		int cost = TRParts.craftCostForEngineID(engine.engineID);
 		int nParts = part.count;
 		
 		if (cost > nParts) {
-			TRDialog _dlg;
-			_dlg = new TRDialog("You do not have the " + cost.ToString("n0") + " parts required",
-				"ok",false);
-			TRDialogQueue.addDialog(_dlg);
+			TRDialogQueue.addDialog(new TRDialog("You do not have the " + cost.ToString("n0") + " parts required",
+				"ok",false));
 			return;
 		} else {
 			NBSoundManager.PlaySound("crafting");

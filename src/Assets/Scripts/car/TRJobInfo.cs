@@ -197,12 +197,11 @@ public class TRJobInfo
       return build.ToString();
     }
     public string ToDict() {
-        string str =
+        return
             "{"+
             "\"id\":"+carID+",\"start\":"+startCityID+",\"end\":"+endCityID+
             ",\"startTime\":"+NBUtils.ToUnixTimestamp(startTime)+
             ",\"pSeed\":"+passSeed+",\"cars\":"+numCars+",\"t\":"+(int)jobType+
             "}";
-        return str;
     }
 }

@@ -39,8 +39,7 @@ public class TRCrateInfo {
     return sb.ToString();
   }
   public string ToDict() {
-    string str = "{\"l\":"+level+",\"c\":"+num+"}";
-    return str;
+    return "{\"l\":"+level+",\"c\":"+num+"}";
   }
   
   public int openCost() {
@@ -85,8 +84,7 @@ public class TRCrates {
         return null;
     }
     
-    int rand = UnityEngine.Random.Range(0,crates.Count);
-    int start = rand; // where the search starts
+    int start = UnityEngine.Random.Range(0,crates.Count); // where the search starts
     for (int i = 0; i < crates.Count; i++) {
       TRCrateInfo info = crates[(start+i)%crates.Count];
       if (info.num > 0 && info.level > 0) {

@@ -32,7 +32,7 @@ public class TRTrainInfoMenu : TRMenu
         FSprite _bg = new FSprite("white_pixel");
         _bg.width = Futile.screen.width * 2;
         _bg.height = Futile.screen.height * 2;
-        _bg.color = Color.black.CloneWithNewAlpha(1f);
+        _bg.color = Color.black;
         AddChild(_bg);
 
         FSprite _nameBg = new FSprite("white_pixel");
@@ -310,10 +310,9 @@ public class TRTrainInfoMenu : TRMenu
             Dictionary<string, object> Args = new Dictionary<string, object>();
             Args["typeFilter"] = TRYardType.engine;
             Args["excludeEngineID"] = trainInfo.engineInfo.engineID;
-            var yList = new TRYardList(Args);
-            _yardPicker = yList;
+            _yardPicker = new TRYardList(Args);
             _yardPicker.SignalYardPick += new Action<TRYardInfo>(HandleSwapEnginePick);
-            TRGame.instance.menuContainer.addMenu(yList, true);
+            TRGame.instance.menuContainer.addMenu(_yardPicker, true);
         }
     }
 

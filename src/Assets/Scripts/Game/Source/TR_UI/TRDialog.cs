@@ -169,7 +169,7 @@ public class TRDialog : FContainer, FSingleTouchableInterface
 			_msgLbl.y += dialogButton.sprite.height;
 			this.AddChild(dialogButton);
 			
-			FLabel lbl = new FLabel(_fontName, lblArr[0].ToString());
+			FLabel lbl = new FLabel(_fontName, lblArr[0]);
 			lbl.scale = _fontScale;
 			dialogButton.AddChild(lbl);
 			
@@ -185,7 +185,7 @@ public class TRDialog : FContainer, FSingleTouchableInterface
 				dialogButton2.y = -(_bg.textureRect.height / 2) + 20;
 				this.AddChild(dialogButton2);
 				
-				FLabel lbl2 = new FLabel(_fontName, lblArr[1].ToString());
+				FLabel lbl2 = new FLabel(_fontName, lblArr[1]);
 				lbl2.scale = _fontScale;
 				dialogButton2.AddChild(lbl2);
 				

@@ -86,7 +86,7 @@ public class TRTutorial : FContainer, FSingleTouchableInterface
 
     public TRTutorial()
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < _shade.Length; i++)
         {
             _shade[i] = new FSprite("white_pixel");
             _shade[i].color = Color.black.CloneWithNewAlpha(0.5f);
