@@ -130,7 +130,7 @@ public class TRStationPage : TRPage, FSingleTouchableInterface
 		_tracks.y = -Futile.screen.halfHeight + 30;
 		AddChild(_tracks);
 		
-		_station = new FSprite ("station_" + _city.stationID.ToString("000") + "");
+		_station = new FSprite ("station_" + _city.stationID.ToString("000"));
 
 		float stationMinSizeY = Futile.screen.height - _tracks.height*_tracks.scaleY;
 		float stationMinSizeX = Futile.screen.width;

@@ -24,7 +24,7 @@ public class NBNotificationManager {
 	
 		long secDelay = (duration.Ticks / System.TimeSpan.TicksPerSecond);
 
-		TRGame.Log (("secDelay: " + secDelay));
+		TRGame.Log ("secDelay: " + secDelay);
 
 		Area730.Notifications.NotificationBuilder builder = new Area730.Notifications.NotificationBuilder(AndroidNotifID, titleText, bodyText);
 		builder.setDelay(1000 * secDelay).setSmallIcon("alarm_icon_small").setLargeIcon("alarm_icon_large").setSound("notification").setTicker(bodyText);

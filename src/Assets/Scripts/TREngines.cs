@@ -98,11 +98,7 @@ public class TREngine: FContainer
                 emitSmoke(smokespeed);
             }
             if (this.engineInfo.chugSound != null && TRGame.instance.menuContainer.GetChildCount() == 0 && !TRGame.instance.isMapShowing()) {
-                if (this.pSystem == null) {
-                    NBSoundManager.PlaySound(this.engineInfo.chugSound, volume);
-                } else {
-                    NBSoundManager.PlaySound(this.engineInfo.chugSound, volume);
-                }
+                NBSoundManager.PlaySound(this.engineInfo.chugSound, volume);
             }
         }
     }
@@ -124,7 +120,7 @@ public class TREngine: FContainer
             string img = string.Empty;
             if (c == 'e' || c == 'E') {
                 // engine
-                img = "engine_" + engineInfo.engineImg.ToString("000") + string.Empty;
+                img = "engine_" + engineInfo.engineImg.ToString("000");
             } else if (c == 'f' || c == 'F') {
                 // fuel
                 img = "engine_" + engineInfo.engineImg.ToString("000") + "_f";

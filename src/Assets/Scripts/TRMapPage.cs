@@ -1054,7 +1054,7 @@ public class TRMapPage : TRPage, FSingleTouchableInterface
 			tm.y = trainPos.y;
 			tm.rotation = useTrack.rotationTrain(tm.trainInfo.trip.currentLeg().startCityID,tm.trainInfo.trip.distanceOnLeg());
 			
-			if(!_firstTouch & tm.trainInfo == _focusTrain){
+			if(!_firstTouch && tm.trainInfo == _focusTrain){
 				scrollTo(tm.GetPosition());
 			}
 		}

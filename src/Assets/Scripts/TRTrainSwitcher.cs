@@ -36,7 +36,7 @@ public class TRTrainSwitcher : FContainer {
         rightBtn.x = _bg.width / 2 - rightBtn.sprite.width / 2 + 6;
         rightBtn.y = -1;
         rightBtn.anchorY = 1;
-        rightBtn.SignalRelease += new Action<TRButton>(nextTrain);
+        rightBtn.SignalRelease += nextTrain;
         if(!hideSwitcher)
             AddChild(rightBtn);
 
@@ -44,7 +44,7 @@ public class TRTrainSwitcher : FContainer {
         leftBtn.x = -(_bg.width / 2 - leftBtn.sprite.width / 2 + 6);
         leftBtn.y = -1;
         leftBtn.anchorY = 1;
-        leftBtn.SignalRelease += new Action<TRButton>(preTrain);
+        leftBtn.SignalRelease += preTrain;
         if(!hideSwitcher)
             AddChild(leftBtn);
 
@@ -85,7 +85,7 @@ public class TRTrainSwitcher : FContainer {
         _listBtn = new TRButton("trainlist_button");
         _listBtn.x = Futile.screen.halfWidth - (_listBtn.width / 2);
         _listBtn.y = 0 - (_listBtn.height / 2);
-        _listBtn.SignalRelease += new Action<TRButton>(HandleListClick);
+        _listBtn.SignalRelease += HandleListClick;
         AddChild(_listBtn);
 
         _listBadge = new FSprite("badge");
@@ -104,7 +104,7 @@ public class TRTrainSwitcher : FContainer {
         TRButton lvlBtn = new TRButton("level_button");
         lvlBtn.x = -Futile.screen.halfWidth + (lvlBtn.width / 2);
         lvlBtn.y = 0 - (lvlBtn.height / 2);
-        lvlBtn.SignalRelease += new Action<TRButton>(HandleLvlButton);
+        lvlBtn.SignalRelease += HandleLvlButton;
         AddChild(lvlBtn);
         
         _lvlLbl = new FLabel("silkscreen", ""+TRPlayer.level);

@@ -68,7 +68,7 @@ public class TRTrainInfoMenu : TRMenu
         nameBtn.x = (_nameBg.width / 2) + (nameBtn.width / 2) + 3;
         nameBtn.y = _nameBg.y;
         AddChild(nameBtn);
-        nameBtn.SignalPress += new Action<TRButton>(HandleInfoButton);
+        nameBtn.SignalPress += HandleInfoButton;
 
         yInfoE = TRYard.getYardInfo(trainInfo.engineInfo.engineID, TRYardType.engine);
         yInfoF = TRYard.getYardInfo(trainInfo.engineInfo.engineID, TRYardType.fuel);
@@ -84,7 +84,7 @@ public class TRTrainInfoMenu : TRMenu
         addEngine = new TRButton("NB_dialog_button");
         addEngine.x = -addEngine.width / 2 - 10;
         addEngine.y = tinyEngine.y - addEngine.height / 2 - 12;
-        addEngine.SignalRelease += new Action<TRButton>(HandleAddEngine);
+        addEngine.SignalRelease += HandleAddEngine;
         
         addEngine.AddLabel("silkscreen", "Add Engine (" + trainInfo.engineInfo.numEngines + "/" + trainInfo.engineInfo.maxEngines + ")", Color.white);
         addEngine.label.x -= 2;
@@ -93,7 +93,7 @@ public class TRTrainInfoMenu : TRMenu
         addFuel = new TRButton("NB_dialog_button");
         addFuel.x = addEngine.x;
         addFuel.y = addEngine.y - addFuel.height - 3;
-        addFuel.SignalRelease += new Action<TRButton>(HandleAddFuel);
+        addFuel.SignalRelease += HandleAddFuel;
         addFuel.AddLabel("silkscreen", "add Fuelcar (" + trainInfo.engineInfo.numFuel + "/" + trainInfo.engineInfo.maxTenders + ")", Color.white);
         addFuel.label.x -= 2;
         AddChild(addFuel);
@@ -105,7 +105,7 @@ public class TRTrainInfoMenu : TRMenu
         swapEngine.AddLabel("silkscreen", "Swap Engine", Color.white);
         swapEngine.label.x -= 2;
         
-        swapEngine.SignalRelease += new Action<TRButton>(HandleSwapEngine);
+        swapEngine.SignalRelease += HandleSwapEngine;
         AddChild(swapEngine);
 
         shutDown = new TRButton("NB_dialog_button");
@@ -113,7 +113,7 @@ public class TRTrainInfoMenu : TRMenu
         shutDown.y = addFuel.y;
         shutDown.AddLabel("silkscreen", "shutdown line", Color.white);
         shutDown.label.x -= 2;
-        shutDown.SignalRelease += new Action<TRButton>(HandleShutdown);
+        shutDown.SignalRelease += HandleShutdown;
         AddChild(shutDown);
         
         var changeColor = new FLabel("silkscreen", "change line color");
@@ -129,13 +129,13 @@ public class TRTrainInfoMenu : TRMenu
         TRButton nColorBtn = new TRButton("train_focus_top_button_right");
         nColorBtn.x = _colorSq.x + 26;
         nColorBtn.y = _colorSq.y - 4;
-        nColorBtn.SignalRelease += new Action<TRButton>(HandleNextColorBtn);
+        nColorBtn.SignalRelease += HandleNextColorBtn;
         AddChild(nColorBtn);
         
         TRButton pColorBtn = new TRButton("train_focus_top_button_left");
         pColorBtn.x = _colorSq.x - 26;
         pColorBtn.y = _colorSq.y - 4;
-        pColorBtn.SignalRelease += new Action<TRButton>(HandlePrevColorBtn);
+        pColorBtn.SignalRelease += HandlePrevColorBtn;
         AddChild(pColorBtn);
     }
 
@@ -167,7 +167,7 @@ public class TRTrainInfoMenu : TRMenu
         {
             TRDialog _dlg = new TRDialog("Add a "+trainInfo.engineInfo.name+" engine from your Yard to this train?", "no,yes", false, TRDlgEffect.None);
             _dlg.data = yInfoE;
-            _dlg.SignalSelection += new Action<TRDialog>(HandleAddDlg);
+            _dlg.SignalSelection += HandleAddDlg;
             TRDialogQueue.addDialog(_dlg);
         }
     }
@@ -183,7 +183,7 @@ public class TRTrainInfoMenu : TRMenu
         {
             TRDialog _dlg = new TRDialog("Add a "+trainInfo.engineInfo.name+" fuelcar from your Yard to this train?", "no,yes", false, TRDlgEffect.None);
             _dlg.data = yInfoF;
-            _dlg.SignalSelection += new Action<TRDialog>(HandleAddDlg);
+            _dlg.SignalSelection += HandleAddDlg;
             TRDialogQueue.addDialog(_dlg);
         }
     }
@@ -288,7 +288,7 @@ public class TRTrainInfoMenu : TRMenu
     {
         TRDialog _dlg = new TRDialog("Swap this "+trainInfo.engineInfo.name+" engine out for another engine type in your yard at a cost of "+swapCost.ToString("n0")+" coins?", 
                                      "no,yes", false, TRDlgEffect.None);
-        _dlg.SignalSelection += new Action<TRDialog>(HandleSwapEngineDlg);
+        _dlg.SignalSelection += HandleSwapEngineDlg;
         TRDialogQueue.addDialog(_dlg);
     }
 
@@ -311,7 +311,7 @@ public class TRTrainInfoMenu : TRMenu
             Args["typeFilter"] = TRYardType.engine;
             Args["excludeEngineID"] = trainInfo.engineInfo.engineID;
             _yardPicker = new TRYardList(Args);
-            _yardPicker.SignalYardPick += new Action<TRYardInfo>(HandleSwapEnginePick);
+            _yardPicker.SignalYardPick += HandleSwapEnginePick;
             TRGame.instance.menuContainer.addMenu(_yardPicker, true);
         }
     }
@@ -355,7 +355,7 @@ public class TRTrainInfoMenu : TRMenu
     {
         TRDialog _dlg = new TRDialog("Are you sure you want to shutdown this railroad? Train cars will be placed in your yard and job cars will be lost!", 
                                      "Cancel,Shutdown", false, TRDlgEffect.None);
-        _dlg.SignalSelection += new Action<TRDialog>(HandleShutdownDlg);
+        _dlg.SignalSelection += HandleShutdownDlg;
         TRDialogQueue.addDialog(_dlg);
     }
 
