@@ -197,11 +197,11 @@ public static class Game
         return trip;
     }
 
-    // the trip ends now (or seconds from now)
-    public static void EndTrip(TRTrainInfo t, double secondsFromNow = -1)
+    // the trip ended a second ago
+    public static void EndTrip(TRTrainInfo t)
     {
         TimeSpan length = t.trip.endTime - t.trip.startTime;
-        t.trip.endTime = DateTime.Now.AddSeconds(secondsFromNow);
+        t.trip.endTime = DateTime.Now.AddSeconds(-1);
         t.trip.startTime = t.trip.endTime - length;
     }
 }

@@ -53,10 +53,11 @@ public class StartTests
     public void QuitSavesAndTheNextStartRestoresTheGame()
     {
         string dir = Path.Combine(Path.GetTempPath(), "pt-save-" + Guid.NewGuid().ToString("N"));
-        Game.RunFresh(GetType(), "PlayAndQuit", dir);
-        Game.RunFresh(GetType(), "StartAgain", dir);
+        Game.RunFresh(GetType(), nameof(PlayAndQuit), dir);
+        Game.RunFresh(GetType(), nameof(StartAgain), dir);
     }
 
+#pragma warning disable xUnit1013 // run by Game.RunFresh, one start each
     public void PlayAndQuit(string dir)
     {
         Game.Boot(dir);
@@ -97,6 +98,7 @@ public class StartTests
         Assert.Equal(TRTutorialStep.Step7, TRTutorial.CurrentStep());
         Assert.NotNull(Game.TutorialText());
     }
+#pragma warning restore xUnit1013
 
     // Job 3: trains that arrived while the player was away are paid on return, and a welcome says what they earned.
     [Fact]

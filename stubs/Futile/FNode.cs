@@ -24,7 +24,6 @@ public class FNode
     public virtual bool isVisible { get { return _isVisible; } set { _isVisible = value; } }
 
     public FContainer container { get { return _container; } }
-    public FStage stage { get { return _stage; } }
 
     public void SetPosition(float x, float y)
     {

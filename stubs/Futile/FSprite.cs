@@ -66,10 +66,10 @@ public class FSliceSprite : FSprite
     public override float height { get { return _height; } set { _height = value; } }
 }
 
-// An image repeated over a size, scrolled by scrollX/scrollY.
+// An image repeated over a size, scrolled by scrollX.
 public class FRepeatSprite : FSliceSprite
 {
-    public float scrollX, scrollY;
+    public float scrollX;
 
     public FRepeatSprite(string elementName, float width, float height) : base(elementName, width, height, 0, 0, 0, 0)
     {

@@ -133,7 +133,6 @@ public class FAtlasElement
 {
     public string name;
     public Vector2 sourceSize;
-    public FAtlas atlas;
 }
 
 public class FAtlas
@@ -150,7 +149,6 @@ public class FTextParams
 
 public class FFont
 {
-    public string name;
     public FTextParams textParams = new FTextParams();
     public float lineHeight, glyphAdvance;
 }
@@ -174,7 +172,6 @@ public class FAtlasManager
     {
         FAtlasElement e = new FAtlasElement();
         e.name = name;
-        e.atlas = atlas;
         e.sourceSize = new Vector2(w / Futile.resourceScale, h / Futile.resourceScale);
         atlas.elements.Add(e);
         _elements[name] = e;
@@ -213,7 +210,6 @@ public class FAtlasManager
         TextAsset config = Resources.Load(configPath) as TextAsset;
         if (config == null) throw new FutileException("Couldn't load the font config: " + configPath);
         FFont font = new FFont();
-        font.name = name;
         foreach (string line in config.text.Split('\n'))
         {
             foreach (string part in line.Trim().Split(' '))
