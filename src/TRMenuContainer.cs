@@ -15,7 +15,6 @@ public class TRMenuContainer : FContainer
 		
 		if(allowBack)
 		{
-			TRGame.instance.gameHud.SignalClose -= goBack;
 			TRGame.instance.gameHud.SignalClose += goBack;
 		}
 		

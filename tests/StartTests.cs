@@ -153,10 +153,10 @@ public class StartTests
         TRGame.instance.menuContainer.addMenu(new TRBankMenu(new Dictionary<string, object>()));
         Game.Key(KeyCode.Escape);
         Assert.IsType<TRMainMenu>(TRGame.instance.menuContainer._menus.GetLastObject());
-        // the X goes back one menu at a time
-        Game.Tap("menu_close");
-        Assert.IsType<TRBankMenu>(TRGame.instance.menuContainer._menus.GetLastObject());
-        Game.Tap("menu_close");
+        // with the main menu on top, back taps the X, which closes every menu
+        Game.Key(KeyCode.Escape);
+        Assert.Empty(TRGame.instance.menuContainer._menus);
+        Assert.False(TRGame.instance.gameHud.isShowingClose());
         Game.Key(KeyCode.Escape);
         Assert.Equal("Would you like to quit?", Game.DialogText());
         Game.Key(KeyCode.Escape);

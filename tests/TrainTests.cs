@@ -322,6 +322,13 @@ public class TrainTests
         TRYard.addItem(2, TRYardType.engine, 1);
         t.jobs.Add(new TRJobInfo(5, 54, 52, 5, TRJobType.Standard, 31));
         t.jobs.Add(new TRJobInfo(5, 54, 52, 5, TRJobType.Standard, 32));
+        // a train picked from the trains list: the X on its info closes every menu and hides itself
+        Game.Tap("trainlist_button2");
+        Game.Tap(0, 53);
+        Game.Tap("station_focus_traininfo_button");
+        Game.Tap("menu_close");
+        Assert.Empty(TRMenuContainer.menus);
+        Assert.False(TRGame.instance.gameHud.isShowingClose());
         Game.Tap("station_focus_traininfo_button");
         Game.Tap("Prairie Steamer");
         Game.Type("Night Owl Express Line Co\n");
